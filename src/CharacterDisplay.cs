@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Networking;
 using System;
-using JSON;
+using static JSON;
 
 public class CharacterDisplay : MonoBehaviour
 {

@@ -8,6 +8,14 @@ public class GameInformation : MonoBehaviour
 
     Coroutine currentCoroutine;
 
+    [System.Serializable]
+    public class Colors
+    {
+        public Color ERROR = new Color(1f, 0.25f, 0.25f);
+    }
+
+    public Colors COLORS = new Colors();
+
     public void Display(string text, float time, int fontSize = 16)
     {
         CanvasGameObject.SetActive(true);
@@ -29,6 +37,22 @@ public class GameInformation : MonoBehaviour
              currentCoroutine = null;
          });
 
+    }
+
+    public void Display(string text, float time, Enumerators.TextAnimationType animationType)
+    {
+        Display(text, time, 16);
+        BillboardFloating floating = Text.GetComponent<BillboardFloating>();
+        if (floating != null)
+        {
+            floating.enabled = animationType == Enumerators.TextAnimationType.FLOATING;
+        }
+    }
+
+    public void Display(string text, float time, Color color)
+    {
+        Display(text, time, 16);
+        Text.color = color;
     }
 
     public void Reset()

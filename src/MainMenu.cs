@@ -5,7 +5,7 @@ using System;
 using System.Linq;
 using TriLibCore;
 using Multiplayer.Lobby;
-using JSON;
+using static JSON;
 
 public class MainMenu : MonoBehaviour
 {
@@ -61,7 +61,7 @@ public class MainMenu : MonoBehaviour
             
 
 
-            Debug.Log(JSON.JSON.stringify(lobby));
+            Debug.Log(JSON.stringify(lobby));
             LobbyNetworkManager.host = lobby.host;
             LobbyNetworkManager.port = lobby.port;
             LobbyNetworkManager.wss = lobby.useWss;
@@ -92,7 +92,7 @@ public class MainMenu : MonoBehaviour
             LobbyNetworkManager.port = 7777;
             LobbyNetworkManager.wss = false;
             REFERENCE.UI.GameInformation.Reset();
-            LobbyNetworkManager.lobbyData = JSON.JSON.parse<LobbyServer>("{\"pid\":626980,\"port\":4500,\"host\":\"gameserver.lobbyhost.example\",\"useWss\":true,\"started\":\"2022-03-03T18:05:30.429Z\",\"code\":\"ACCAJ\",\"private\":false}");
+            LobbyNetworkManager.lobbyData = JSON.parse<LobbyServer>("{\"pid\":626980,\"port\":4500,\"host\":\"gameserver.lobbyhost.example\",\"useWss\":true,\"started\":\"2022-03-03T18:05:30.429Z\",\"code\":\"ACCAJ\",\"private\":false}");
             SceneManager.LoadScene("Lobby");
         }
         else
@@ -161,7 +161,7 @@ public class MainMenu : MonoBehaviour
             }
         }
 
-        Debug.Log(JSON.JSON.stringify(LobbyServerInitHttpRequest.serverList));
+        Debug.Log(JSON.stringify(LobbyServerInitHttpRequest.serverList));
 
         foreach(var server in LobbyServerInitHttpRequest.serverList.servers) {
             foreach(var lobby in server.current.activeLobbies) {
@@ -187,7 +187,7 @@ public class MainMenu : MonoBehaviour
         LobbyNetworkManager.port = 7575;
         LobbyNetworkManager.wss = true;
         REFERENCE.UI.GameInformation.Reset();
-        LobbyNetworkManager.lobbyData = JSON.JSON.parse<LobbyServer>(
+        LobbyNetworkManager.lobbyData = JSON.parse<LobbyServer>(
             "{\"pid\":626980,\"port\":4500,\"host\":\"gameserver.lobbyhost.example\",\"useWss\":true,\"started\":\"2022-03-03T18:05:30.429Z\",\"code\":\"\",\"private\":false}");
 
         SceneManager.LoadScene("TorreRaMarketplace");

@@ -1,4 +1,4 @@
-using JSON;
+using static JSON;
 using Multiplayer.Lobby;
 using System;
 using UnityEngine;

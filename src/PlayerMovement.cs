@@ -195,23 +195,23 @@ public class PlayerMovement : NetworkBehaviour
     [Command]
     private void updateIsGrounded(bool isGrounded)
     {
-        NetworkAnimatorIsGrounded = isGrounded;
+        AnimatorIsGrounded = isGrounded;
     }
 
     [Command]
     private void updateAnimatorInputMagnitude(float inputmagnitude)
     {
-        NetworkAnimatorInputMagnitude = inputmagnitude;
+        AnimatorInputMagnitude = inputmagnitude;
     }
     [Command]
     private void updateAnimatorVelocity(Vector3 velocity)
     {
-        NetworkAnimatorVelocity = velocity;
+        AnimatorVelocity = velocity;
     }
     [Command]
     private void updateAnimatorIsJumping(bool isJumping)
     {
-        NetworkAnimatorIsJumping = isJumping;
+        AnimatorIsJumping = isJumping;
     }
 
     private void FallingOff()

@@ -3,7 +3,7 @@ using Mirror;
 using System.Net.Http;
 using System;
 using UnityEngine.Networking;
-using JSON;
+using static JSON;
 using System.Runtime.CompilerServices;
 
 public class REFERENCE : MonoBehaviour
@@ -196,7 +196,7 @@ public class REFERENCE : MonoBehaviour
                     Characters.CachedModels.AddModel(Character.ZipHash, obj);
                     OnLoaded(obj);
 
-                }, loading: true);
+                }, true);
                 return;
             }
         }
@@ -234,7 +234,7 @@ public class REFERENCE : MonoBehaviour
             Characters.CachedModels.AddModel(Character.ZipHash, obj);
             OnLoaded(obj);
 
-        }, loading: true);
+        }, true);
 
     }
 }

@@ -367,7 +367,7 @@ namespace Multiplayer.Lobby
                     REFERENCE.Characters.CachedModels.AddModel(newCharacter.ZipHash, obj);
                     ReplaceModel(Instantiate(obj));
                 },
-                useCached: true
+                true
             );
         }
 

@@ -1,4 +1,3 @@
-using mygame.cryptoproviders.flow.solidity.webgl.WalletConnect;
 using Multiplayer;
 using UnityEngine;
 using Mirror;

@@ -9,7 +9,7 @@ namespace Multiplayer.Lobby
         public static JSON.ServerList serverList;
         void Start()
         {
-            Multiplayer.Lobby.Networking.Fetch($"{Multiplayer.Lobby.LobbyNetworkManager.masterserverUrl}/location",
+            Networking.Fetch($"{Multiplayer.Lobby.LobbyNetworkManager.masterserverUrl}/location",
             (res) =>
             {
                 location = JSON.parse<JSON.Location>(res);
@@ -26,7 +26,7 @@ namespace Multiplayer.Lobby
 
         public void fetchServerList()
         {
-            Multiplayer.Lobby.Networking.Fetch($"{Multiplayer.Lobby.LobbyNetworkManager.masterserverUrl}/servers/list",
+            Networking.Fetch($"{Multiplayer.Lobby.LobbyNetworkManager.masterserverUrl}/servers/list",
             res =>
             {
                 serverList = JSON.parse<JSON.ServerList>(res);

@@ -10,7 +10,6 @@ using UnityEngine;
 using Mirror;
 using Multiplayer.Lobby;
 using System.Linq;
-using REFERENCE.UI;
 
 namespace Multiplayer.Minigames
 {
@@ -76,7 +75,7 @@ namespace Multiplayer.Minigames
             {
                 ServerStart.Invoke();
                 readyUpClientCallback();
-                SceneLoadingOverlay.Hide();
+                REFERENCE.UI.SceneLoadingOverlay.Hide();
                 ApplyScriptsToPlayers();
             }
         }
@@ -86,7 +85,7 @@ namespace Multiplayer.Minigames
         void readyUpClientCallback()
         {
             ClientStart.Invoke();
-            SceneLoadingOverlay.Hide(); 
+            REFERENCE.UI.SceneLoadingOverlay.Hide(); 
             ApplyScriptsToPlayers();
         }
 

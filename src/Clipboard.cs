@@ -1,7 +1,7 @@
 /*
  * Keeps one shared Clipboard instance, the first one to wake. WriteClipboard forwards the text to
- * the browser through ExternStaticFunctions and, like SetClipboard, also stores it in text, while
- * ReadClipboard returns Unity's system copy buffer rather than text.
+ * the browser through ExternStaticFunctions and, like SetClipboard, also stores it in text, which
+ * ReadClipboard returns.
  */
 using UnityEngine;
 public class Clipboard : MonoBehaviour
@@ -30,7 +30,7 @@ public class Clipboard : MonoBehaviour
 
     public string ReadClipboard()
     {
-        return GUIUtility.systemCopyBuffer;
+        return text;
     }
 
     public void WriteClipboard(string s)

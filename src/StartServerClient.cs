@@ -1,7 +1,7 @@
 /*
  * On Windows and Linux players, starts a Mirror server in Start unless AutoStart is off or a
  * server is already running. It then logs the server's ws or wss address, taken from the
- * SimpleWebTransport settings.
+ * SimpleWebTransport settings. On other platforms it connects the client.
  */
 using Mirror;
 using Mirror.SimpleWeb;
@@ -51,5 +51,6 @@ public class StartServerClient : MonoBehaviour
                 return;
             }
         }
+        NetworkManager.StartClient();
     }
 }

@@ -1,7 +1,7 @@
 /*
  * Mirrors a player's movement animation values into the inputMagnitude, velocity and isJumping
- * properties. Start finds the movement component on the same object, trying PlayerMovementNoCamera
- * before PlayerMovementThirdPerson, and records its runtime type and local-player flag. Each
+ * properties. Start finds the movement component on the same object, trying PlayerMovementNoCamera,
+ * then PlayerMovementThirdPerson, then PlayerMovement, and records its runtime type and local-player flag. Each
  * frame, Update reads that component's public fields by reflection and copies them when needed, so
  * either movement class only has to expose fields with the expected names and types. The override
  * methods set the same properties directly when they are called.
@@ -52,6 +52,11 @@ public class SyncVarPlayerAnimationState : PlayerAnimation
             {
                 playerMovementScriptType = ((PlayerMovementThirdPerson)playerMovementScript).GetType();
             }
+        }
+
+        if (playerMovementScript == null)
+        {
+            playerMovementScript = gameObject.GetComponent<PlayerMovement>();
         }
 
         playerMovementScriptType = playerMovementScript.GetType();

@@ -25,7 +25,7 @@ namespace StandIn
         private static readonly HashSet<Object> pendingDestroy = new HashSet<Object>();
         private static readonly ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
         private static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-        private static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
+        private static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         private static readonly List<KeyCode> pressed = new List<KeyCode>();
         private static string pendingScene;
         private static int suspendAwake;
@@ -102,16 +102,17 @@ namespace StandIn
             }
         }
 
-        internal static MethodInfo FindMethod(Type type, string name)
+        /// <summary>The most derived method of that name taking argumentCount parameters (-1: none or one).</summary>
+        internal static MethodInfo FindMethod(Type type, string name, int argumentCount = -1)
         {
-            if (!methods.TryGetValue((type, name), out MethodInfo method))
+            if (!methods.TryGetValue((type, name, argumentCount), out MethodInfo method))
             {
                 for (Type t = type; t != null && method == null; t = t.BaseType)
                 {
                     method = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                        .FirstOrDefault(m => m.Name == name && m.GetParameters().Length <= 1);
+                        .FirstOrDefault(m => m.Name == name && (argumentCount < 0 ? m.GetParameters().Length <= 1 : m.GetParameters().Length == argumentCount));
                 }
-                methods[(type, name)] = method;
+                methods[(type, name, argumentCount)] = method;
             }
             return method;
         }
@@ -119,8 +120,8 @@ namespace StandIn
         /// <summary>Calls a lifecycle or message method by name, if the behaviour has one.</summary>
         public static void Message(MonoBehaviour behaviour, string name, params object[] args)
         {
-            MethodInfo method = FindMethod(behaviour.GetType(), name);
-            if (method != null && method.GetParameters().Length == args.Length)
+            MethodInfo method = FindMethod(behaviour.GetType(), name, args.Length);
+            if (method != null)
             {
                 Call(() => method.Invoke(behaviour, args));
             }

@@ -267,11 +267,10 @@ namespace UnityEngine
 
         public void StopCoroutine(Coroutine routine)
         {
-            if (routine == null)
+            if (routine != null)
             {
-                throw new NullReferenceException("routine is null");
+                routine.stopped = true;
             }
-            routine.stopped = true;
         }
 
         public static void print(object message) => Debug.Log(message);

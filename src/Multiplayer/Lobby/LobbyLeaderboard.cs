@@ -67,6 +67,7 @@ namespace Multiplayer.Lobby
         public void AddLeaderboardEntry(string scene, PlayerPlacement[] entries)
         {
             leaderboard.Add(new LeaderboardEntry(scene, entries));
+            Tournament.LobbyTournament.PayOutWinner(entries);
             Debug.Log($"{leaderboard.First().minigameScene}, {leaderboard.First().playerPlacements.Length.ToString()} players paticipated");
         }
     }

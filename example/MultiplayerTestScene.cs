@@ -1,0 +1,10 @@
+// Scene built in code as its scene file holds it.
+namespace Host
+{
+    public static class MultiplayerTestScene
+    {
+        public static void Build()
+        {
+        }
+    }
+}

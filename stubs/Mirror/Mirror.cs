@@ -159,6 +159,14 @@ namespace Mirror
             waitingSceneObjects.Clear();
         }
 
+        internal static void Reset()
+        {
+            Stop();
+            waitingSceneObjects.Clear();
+            NetworkClient.Shutdown();
+            NetworkManager.Forget();
+        }
+
         internal static void Stop()
         {
             active = false;
@@ -273,6 +281,8 @@ namespace Mirror
         public virtual void Start()
         {
         }
+
+        internal static void Forget() => singleton = null;
 
         public void StartServer()
         {

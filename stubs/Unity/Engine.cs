@@ -53,6 +53,24 @@ namespace StandIn
 
         public static void RegisterScene(string name, Action build) => scenes[name] = build;
 
+        /// <summary>Starts over as a newly started player: no objects, no scene, no network, time zero.</summary>
+        public static void Reset()
+        {
+            objects.ForEach(g => g.destroyed = true);
+            objects.Clear();
+            coroutines.Clear();
+            pendingDestroy.Clear();
+            posted.Clear();
+            pressed.Clear();
+            afterLoad.Clear();
+            pendingScene = null;
+            ActiveScene = null;
+            Time = 0;
+            QuitRequested = false;
+            Lines.Clear();
+            Mirror.NetworkServer.Reset();
+        }
+
         internal static void Write(string prefix, object message)
         {
             string line = prefix + (message == null ? "Null" : message.ToString());
@@ -85,6 +103,9 @@ namespace StandIn
         }
 
         internal static void Post(Action action) => posted.Enqueue(action);
+
+        /// <summary>Web requests sent and not yet answered.</summary>
+        internal static int InFlight;
 
         internal static void Press(KeyCode[] keys) => pressed.AddRange(keys);
 
@@ -564,9 +585,13 @@ namespace StandIn
                 {
                     Thread.Sleep(rest);
                 }
-                else if (!realTime && posted.IsEmpty && coroutines.Any(c => c.waitingFor is AsyncOperation op && !op.isDone))
+                else if (!realTime)
                 {
-                    Thread.Sleep(1);
+                    // Played faster than real time, the game waits for its web requests: they take no game time.
+                    for (int i = 0; i < 10000 && Volatile.Read(ref InFlight) > 0; i++)
+                    {
+                        Thread.Sleep(1);
+                    }
                 }
             }
             return condition();

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using StandIn;
 
 namespace UnityEngine.Networking
@@ -98,19 +99,27 @@ namespace UnityEngine.Networking
                 Finish(operation, Result.ConnectionError, 0, null, e.Message);
                 return operation;
             }
+            Interlocked.Increment(ref Engine.InFlight);
             client.SendAsync(message).ContinueWith(task =>
             {
-                if (task.IsFaulted || task.IsCanceled)
+                try
                 {
-                    string reason = task.Exception?.GetBaseException().Message ?? "Request timeout";
-                    Engine.Post(() => Finish(operation, Result.ConnectionError, 0, null, "Cannot connect to destination host: " + reason));
-                    return;
+                    if (task.IsFaulted || task.IsCanceled)
+                    {
+                        string reason = task.Exception?.GetBaseException().Message ?? "Request timeout";
+                        Engine.Post(() => Finish(operation, Result.ConnectionError, 0, null, "Cannot connect to destination host: " + reason));
+                        return;
+                    }
+                    HttpResponseMessage response = task.Result;
+                    byte[] body = response.Content.ReadAsByteArrayAsync().Result;
+                    int status = (int)response.StatusCode;
+                    bool ok = status >= 200 && status < 300;
+                    Engine.Post(() => Finish(operation, ok ? Result.Success : Result.ProtocolError, status, body, ok ? null : "HTTP/1.1 " + status + " " + response.ReasonPhrase));
                 }
-                HttpResponseMessage response = task.Result;
-                byte[] body = response.Content.ReadAsByteArrayAsync().Result;
-                int status = (int)response.StatusCode;
-                bool ok = status >= 200 && status < 300;
-                Engine.Post(() => Finish(operation, ok ? Result.Success : Result.ProtocolError, status, body, ok ? null : "HTTP/1.1 " + status + " " + response.ReasonPhrase));
+                finally
+                {
+                    Interlocked.Decrement(ref Engine.InFlight);
+                }
             });
             return operation;
         }

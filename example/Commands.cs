@@ -21,6 +21,13 @@ namespace Host
         public void Run(string line)
         {
             string[] parts = line.Trim().Split(' ', 4, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length > 2 && parts[1].StartsWith("\""))
+            {
+                // A quoted object name may hold spaces: send "Player 0" METHOD ARG.
+                int close = line.IndexOf('"', line.IndexOf('"') + 1);
+                string[] rest = line.Substring(close + 1).Trim().Split(' ', 2);
+                parts = new[] { parts[0], line.Substring(line.IndexOf('"') + 1, close - line.IndexOf('"') - 1) }.Concat(rest).ToArray();
+            }
             if (parts.Length == 0 || parts[0].StartsWith("#"))
             {
                 return;

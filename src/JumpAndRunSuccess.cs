@@ -54,7 +54,7 @@ public class JumpAndRunSuccess : NetworkBehaviour
 
         clientData = gameObject.GetComponent<ClientData>();
 
-        keySecret = ServerSecrets.JumpAndRunSecretKey;
+        keySecret = ServerSecrets.AchievementSecretKey;
 
     }
 

@@ -26,11 +26,13 @@ public abstract class PlayTest : IDisposable
         servers = StandInServers.Start(Path.Combine(AppContext.BaseDirectory, "settings.json"), 0);
         Environment.SetEnvironmentVariable("GAME_WEB_STANDIN", "http://127.0.0.1:" + servers.Port);
         Engine.Reset();
-        Engine.Echo = false;
+        Engine.Echo = System.Environment.GetEnvironmentVariable("ECHO") != null;
         Engine.Init();
         DuplicateObjectCheck.alreadyInstantiated = false;
         LobbyNetworkManager.PLAYERS.Clear();
         LobbyNetworkManager.lobbyData = null;
+        LobbyClient.playerNameStatic = null;
+        CharacterData.currentSelectedCharacter = null;
         Application.platform = platform;
         Application.absoluteURL = "https://play.polypeers.example/";
         Application.dataPath = Path.Combine(AppContext.BaseDirectory, "Game_Data");

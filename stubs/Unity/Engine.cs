@@ -30,6 +30,7 @@ namespace StandIn
         private static string pendingScene;
         private static int suspendAwake;
         private static Thread mainThread;
+        private static SynchronizationContext context;
 
         public static float Time { get; private set; }
         public static float DeltaTime { get; private set; }
@@ -48,7 +49,7 @@ namespace StandIn
         public static void Init()
         {
             mainThread = Thread.CurrentThread;
-            SynchronizationContext.SetSynchronizationContext(new MainThreadContext());
+            context = new MainThreadContext();
         }
 
         public static void RegisterScene(string name, Action build) => scenes[name] = build;
@@ -56,7 +57,11 @@ namespace StandIn
         /// <summary>Starts over as a newly started player: no objects, no scene, no network, time zero.</summary>
         public static void Reset()
         {
-            objects.ForEach(g => g.destroyed = true);
+            foreach (GameObject go in objects)
+            {
+                go.destroyed = true;
+                go.components.ForEach(c => c.destroyed = true);
+            }
             objects.Clear();
             coroutines.Clear();
             pendingDestroy.Clear();
@@ -468,6 +473,7 @@ namespace StandIn
         /// <summary>Runs one frame of dt seconds.</summary>
         public static void Frame(float dt)
         {
+            SynchronizationContext.SetSynchronizationContext(context);
             Time += dt;
             DeltaTime = dt;
             Input.up.Clear();

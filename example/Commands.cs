@@ -1,5 +1,5 @@
 // The host's commands, one a line, each what a player, the browser page or the engine does:
-// send OBJECT METHOD [ARG], click OBJECT, type OBJECT TEXT, key KEY[+KEY], axis NAME VALUE,
+// send OBJECT METHOD [ARG], click OBJECT (a button or toggle), type OBJECT TEXT, key KEY[+KEY], axis NAME VALUE,
 // trigger OBJECT OTHER, wait SECONDS, screen, quit. OBJECT is a name or a path such as A/B/C.
 using System;
 using System.Collections.Generic;
@@ -51,8 +51,13 @@ namespace Host
                     Send(Find(parts[1]), parts[2], parts.Length > 3 ? parts[3] : null);
                     break;
                 case "click":
-                    Button button = Find(line.Substring(6).Trim()).GetComponent<Button>();
-                    if (button.interactable)
+                    GameObject clicked = Find(line.Substring(6).Trim());
+                    Button button = clicked.GetComponent<Button>();
+                    if (clicked.GetComponent<Toggle>() is Toggle toggle)
+                    {
+                        toggle.isOn = !toggle.isOn;
+                    }
+                    else if (button.interactable)
                     {
                         button.onClick.Invoke();
                     }

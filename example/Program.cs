@@ -3,7 +3,7 @@
 // one command a line from standard input as a player, the browser page or the engine would.
 // Its own settings: --platform (WebGLPlayer, or LinuxPlayer for the dedicated lobby server), --url
 // (Application.absoluteURL) and --data (Application.dataPath). Every argument also reaches the
-// game's Environment.GetCommandLineArgs unchanged.
+// game's Environment.GetCommandLineArgs unchanged. One command is carried out a frame.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -36,7 +36,7 @@ namespace Host
             var commands = new Commands();
             while (!Engine.QuitRequested)
             {
-                while (!commands.Waiting && lines.TryTake(out string line))
+                if (!commands.Waiting && lines.TryTake(out string line))
                 {
                     commands.Run(line);
                 }

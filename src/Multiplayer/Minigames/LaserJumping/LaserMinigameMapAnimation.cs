@@ -67,12 +67,9 @@ namespace Multiplayer.Minigames.LaserJumping
 
         void _EndAnimation(bool clientAllowed = false)
         {
-            if (base.isClient)
+            if (base.isServer == clientAllowed)
             {
-                if (clientAllowed == false)
-                {
-                    return;
-                }
+                return;
             }
 
             Debug.Log("game start");

@@ -26,7 +26,7 @@ public class MinigameTests : PlayTest
         Send("LaserMinigameMapAnimation", "SwitchSceneToLobby");
 
         Assert.True(Run(5, () => Engine.ActiveScene == SCENES.LOBBY_RUNNING), Log);
-        Assert.Equal(SCENES.MINIGAME_LASER_JUMPING, LobbyLeaderboard.instance.leaderboard.Last().minigameScene);
+        Assert.Equal(SCENES.MINIGAME_LASER_JUMPING, Assert.Single(LobbyLeaderboard.instance.leaderboard).minigameScene);
     }
 
     [Fact]

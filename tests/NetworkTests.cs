@@ -43,6 +43,24 @@ public class NetworkTests : PlayTest
     }
 
     [Fact]
+    public void TheUnloaderFreesSharedAllocationsWithTheLastCopy()
+    {
+        var texture = new Texture2D(1, 1);
+        var first = new GameObject("Model").AddComponent<TriLibCore.AssetUnloader>();
+        first.Allocations = new System.Collections.Generic.List<Object> { texture };
+        first.Id = TriLibCore.AssetUnloader.GetNextId();
+        var copy = Object.Instantiate(first.gameObject).GetComponent<TriLibCore.AssetUnloader>();
+        Run(0.1f);
+
+        Object.Destroy(copy.gameObject);
+        Run(0.1f);
+        Assert.True(texture != null);
+        Object.Destroy(first.gameObject);
+        Run(0.1f);
+        Assert.True(texture == null);
+    }
+
+    [Fact]
     public void MasterServerCreatesFindsAndMarksLobbiesInGame()
     {
         JSON.LobbyServer created = null, found = null;

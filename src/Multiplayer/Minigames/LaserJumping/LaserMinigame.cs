@@ -372,7 +372,7 @@ namespace Multiplayer.Minigames.LaserJumping
         [ClientRpc]
         private void LaserSequenceEndedClient(bool force)
         {
-            StartCoroutine(LaserSequenceEnded(force));
+            if (!isServer) StartCoroutine(LaserSequenceEnded(force));
         }
 
         [ClientRpc]

@@ -26,19 +26,13 @@ namespace TriLibCore
 
     public interface IContextualizedError
     {
-        AssetLoaderContext GetContext();
     }
 
     public class ContextualizedError : Exception, IContextualizedError
     {
-        private readonly AssetLoaderContext context;
-
-        public ContextualizedError(string message, AssetLoaderContext context) : base(message)
+        public ContextualizedError(string message) : base(message)
         {
-            this.context = context;
         }
-
-        public AssetLoaderContext GetContext() => context;
 
         public override string ToString() => "TriLib error: " + Message;
     }
@@ -114,7 +108,7 @@ namespace TriLibCore
             var context = new AssetLoaderContext { CustomData = customContextData };
             if (request.result != UnityWebRequest.Result.Success)
             {
-                onError?.Invoke(new ContextualizedError(request.error, context));
+                onError?.Invoke(new ContextualizedError(request.error));
                 yield break;
             }
             string modelName;
@@ -125,12 +119,12 @@ namespace TriLibCore
             }
             catch (Exception e)
             {
-                onError?.Invoke(new ContextualizedError(e.Message, context));
+                onError?.Invoke(new ContextualizedError(e.Message));
                 yield break;
             }
             if (modelName == null)
             {
-                onError?.Invoke(new ContextualizedError("No model file that a reader reads", context));
+                onError?.Invoke(new ContextualizedError("No model file that a reader reads"));
                 yield break;
             }
             var root = new GameObject(modelName);

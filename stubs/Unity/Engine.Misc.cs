@@ -13,7 +13,6 @@ namespace UnityEngine
         public static void Log(object message) => Engine.Write("", message);
         public static void LogWarning(object message) => Engine.Write("Warning: ", message);
         public static void LogError(object message) => Engine.Write("Error: ", message);
-        public static void LogException(Exception e) => LogError(e);
     }
 
     public static class Time

@@ -74,7 +74,6 @@ namespace UnityEngine.Networking
         public UploadHandlerRaw uploadHandler { get; set; }
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
-        public long responseCode { get; private set; }
 
         public static UnityWebRequest Get(string url) => new UnityWebRequest(url, "GET") { downloadHandler = new DownloadHandlerBuffer() };
 
@@ -152,7 +151,6 @@ namespace UnityEngine.Networking
         private void Finish(UnityWebRequestAsyncOperation operation, Result outcome, int status, byte[] body, string failure)
         {
             result = outcome;
-            responseCode = status;
             error = failure;
             if (downloadHandler != null && body != null)
             {

@@ -1,4 +1,5 @@
-// Scene built in code as its scene file holds it.
+// The TorreRa marketplace scene, built in code as its scene file holds it: a lobby server of its own
+// with the marketplace UI, the four groups of price boards, the chat and the lobby player.
 using System;
 using System.IO;
 using Mirror.SimpleWeb;

@@ -1,4 +1,5 @@
-// Scene built in code as its scene file holds it.
+// The MultiplayerTest scene, built in code as its scene file holds it: its own network manager and
+// player (moving with PlayerMovement, changing models with ClientData), the finish platform and cameras.
 using Mirror.SimpleWeb;
 using Multiplayer;
 using Multiplayer.PlayerMovementControllers;

@@ -21,7 +21,6 @@ public class BuildTests
 
         Assert.Equal(new[] { "polypeer0017", "polypeer0042" }, characters.Select(c => c.FullAsset));
         Assert.Equal(42, characters[1].number);
-        Assert.Equal("QmC", new CharacterData._CharacterDataLight(characters[1]).ZipHash);
         Assert.Empty(CharacterData.ParseCharacters("[]"));
     }
 

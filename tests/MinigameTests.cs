@@ -48,9 +48,6 @@ public class MinigameTests : PlayTest
     public void AnAchievementAfterCarRacingIsCheckedAndSubmittedWithTheSignedTransaction()
     {
         EnterNewLobby();
-        Click("CharacterButton");
-        Run(1);
-        Click("REFERENCE/CharacterCanvas/ScrollRect/Container/PolyPeer #17");
         Click("NextMinigameButton");
         Click("ReadyButton");
         DriveThreeLaps();

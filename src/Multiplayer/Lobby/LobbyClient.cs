@@ -150,7 +150,7 @@ namespace Multiplayer.Lobby
                     }
                     else
                     {
-                        ChangeModel(new CharacterData._CharacterDataLight(REFERENCE.Characters.MyCharacters[0]));
+                        ChangeModel(CharacterData.currentSelectedCharacter = new CharacterData._CharacterDataLight(REFERENCE.Characters.MyCharacters[0]));
                     }
                     HelperFunction.LockCurser(true);
                 }

@@ -105,13 +105,7 @@ public class LobbyTests : PlayTest
     [Fact]
     public void ATournamentLobbyAsksForADepositBeforeItStarts()
     {
-        Engine.RegisterScene("Lobby", () =>
-        {
-            Host.Scenes.LobbyScene(true);
-            Object.FindObjectOfType<LobbyNetworkManager>().isTournament = true;
-        });
         LobbyClient player = EnterNewLobby(true);
-        Assert.True(LobbyNetworkManager.lobbyData.isTournament);
         Assert.True(Run(2, () => PlayerText("TournamentText") == "ADA DEPOSIT REQUIRED"));
         Assert.StartsWith("t-", LobbyTournament.TournamentLobbyId);
 
@@ -120,6 +114,15 @@ public class LobbyTests : PlayTest
         player.readyUpPlayer();
         Assert.True(Run(2, () => Info == "All players must pay in to start the tournament"));
         Assert.Equal("Lobby", Engine.ActiveScene);
+
+        Input.Press(KeyCode.P);
+        Run(0.1f);
+        Click("MainMenuButton");
+        Run(0.2f);
+        EnterNewLobby();
+        Run(1);
+        Assert.False(LobbyNetworkManager.instance.isTournament);
+        Assert.Null(GameObject.Find("TournamentText"));
 
         Application.Quit();
         for (int i = 0; i < 200 && LobbyTournament.TournamentLobbyId != null; i++)

@@ -112,11 +112,6 @@ public class NetworkTests : PlayTest
     [Fact]
     public void ATournamentResultPaysTheWinnerOnlyOnceTheDepositArrived()
     {
-        Engine.RegisterScene("Lobby", () =>
-        {
-            Host.Scenes.LobbyScene(true);
-            Object.FindObjectOfType<LobbyNetworkManager>().isTournament = true;
-        });
         EnterNewLobby(true);
         Run(1, () => LobbyTournament.TournamentLobbyId != null);
         var winner = new[] { new LobbyLeaderboard.PlayerPlacement(1, Mirror.NetworkClient.connection.connectionId) };

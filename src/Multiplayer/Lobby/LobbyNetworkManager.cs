@@ -42,6 +42,7 @@ namespace Multiplayer.Lobby
             base.Awake();
             instance = this;
             ApplyCommandLineArguments();
+            isTournament |= lobbyData?.isTournament == true;
 
             _networkManager = GetComponent<NetworkManager>();
 

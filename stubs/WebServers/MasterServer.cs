@@ -106,12 +106,17 @@ namespace WebServers
             GameServer server = open.FirstOrDefault(s => !string.IsNullOrEmpty(country) && s.Location?.Country == country)
                 ?? open.FirstOrDefault(s => !string.IsNullOrEmpty(continentCode) && s.Location?.ContinentCode == continentCode)
                 ?? open.FirstOrDefault();
+            Lobby recycled = server == null ? lobbies.Values.Where(l => !l.InGame).OrderBy(l => l.Pid).FirstOrDefault() : null;
+            if (recycled != null && lobbies.Remove(recycled.Code))
+            {
+                server = recycled.Server;
+            }
             if (server == null)
             {
                 return new { error = "No lobby server available" };
             }
 
-            int port = server.Port + 1;
+            int port = recycled?.Port ?? server.Port + 1;
             while (LobbiesOf(server).Any(l => l.Port == port))
             {
                 port++;

@@ -107,8 +107,9 @@ namespace WebServers
                 ?? open.FirstOrDefault(s => !string.IsNullOrEmpty(continentCode) && s.Location?.ContinentCode == continentCode)
                 ?? open.FirstOrDefault();
             Lobby recycled = server == null ? lobbies.Values.Where(l => !l.InGame).OrderBy(l => l.Pid).FirstOrDefault() : null;
-            if (recycled != null && lobbies.Remove(recycled.Code))
+            if (recycled != null)
             {
+                lobbies.Remove(recycled.Code);
                 server = recycled.Server;
             }
             if (server == null)

@@ -53,6 +53,7 @@ public class CharacterData
         public string ZipHash;
         public string FullAsset;
         public int number;
+        [NonSerialized] public GameObject thisPolypeer;
 
         public _CharacterDataLight(CharacterData characterData)
         {

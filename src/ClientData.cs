@@ -97,6 +97,7 @@ public class ClientData : NetworkBehaviour
 
     void OnModelChange(CharacterData._CharacterDataLight oldCharacter, CharacterData._CharacterDataLight newCharacter)
     {
+        newCharacter.thisPolypeer = gameObject;
         GameObject cachedModel = REFERENCE.Characters.CachedModels.GetModel(newCharacter.ZipHash);
         
 

@@ -32,6 +32,8 @@ public abstract class PlayTest : IDisposable
         LobbyNetworkManager.PLAYERS.Clear();
         LobbyNetworkManager.lobbyData = null;
         LobbyClient.playerNameStatic = null;
+        LobbyClient.staticSelectedSpawnPoint = -1;
+        typeof(LobbyClient).GetField("staticSpawnPoints", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         CharacterData.currentSelectedCharacter = null;
         Application.platform = platform;
         Application.absoluteURL = "https://play.polypeers.example/";

@@ -62,9 +62,37 @@ public class LobbyTests : PlayTest
         Input.Press(KeyCode.Return);
         Run(0.1f);
         Assert.Contains(Object.FindObjectsOfType<Text>(), t => t.text == "Alice: hello");
+        Input.Press(KeyCode.Return);
+        Run(0.1f);
+        Find("ChatInput").GetComponent<InputField>().text = "still typing";
+        Run(11);
+        Assert.Equal("still typing", Find("ChatInput").GetComponent<InputField>().text);
+        Find("ChatInput").GetComponent<InputField>().text = "";
+        Input.Press(KeyCode.Return);
+        Run(0.1f);
+        Assert.Null(GameObject.Find("ChatCanvas"));
+        for (int i = 0; i < 30; i++)
+        {
+            LobbyChat.instance.CmdSendMessage("message " + i, "Alice");
+            Run(0.05f);
+        }
+        Assert.Equal(25, Find("ChatPanel").transform.childCount);
 
         Click("ReadyButton");
         Assert.True(Run(2, () => Engine.ActiveScene == "LaserJumping"), string.Join("\n", Engine.Lines));
+    }
+
+    [Fact]
+    public void ALobbyTakesPlayersUpToItsMaximum()
+    {
+        EnterNewLobby();
+        foreach (int id in Enumerable.Range(100, LobbyNetworkManager.maxplayers))
+        {
+            var conn = new Mirror.NetworkConnection { connectionId = id };
+            Mirror.NetworkServer.connections[id] = conn;
+            LobbyNetworkManager.instance.OnServerConnect(conn);
+        }
+        Assert.Equal(LobbyNetworkManager.maxplayers, Mirror.NetworkServer.connections.Count);
     }
 
     [Fact]

@@ -30,6 +30,20 @@ public class MinigameTests : PlayTest
     }
 
     [Fact]
+    public void AMinigameStartsWhenTheLastPlayerNotReadyLeaves()
+    {
+        EnterNewLobby();
+        var other = new Mirror.NetworkConnection { connectionId = 100 };
+        Mirror.NetworkServer.connections[other.connectionId] = other;
+        Click("ReadyButton");
+        Assert.True(Run(10, () => Engine.ActiveScene == SCENES.MINIGAME_LASER_JUMPING), Log);
+        Run(2);
+        Assert.False(Logged("plays LaserMinigameMapAnimationStart"));
+        other.Disconnect();
+        Assert.True(Run(1, () => Logged("plays LaserMinigameMapAnimationStart")), Log);
+    }
+
+    [Fact]
     public void CarRacingRunsThreeLapsToTheFinalLeaderboardAndBackToTheLobby()
     {
         EnterNewLobby();

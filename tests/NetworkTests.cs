@@ -95,8 +95,11 @@ public class NetworkTests : PlayTest
         var achievement = player.GetComponent<Achievement>();
         string key = ServerSecrets.AchievementSecretKey;
         ServerSecrets.AchievementSecretKey = "wrong";
+        int transactionsAsked = Engine.Lines.Count(l => l.Contains("Cannot trigger extern function"));
         achievement.InitAchievementProcedure("LaserJumpDifficulty5");
+        achievement.InitAchievementProcedure("BabyRacerLapTime");
         Run(1);
+        Assert.Equal(transactionsAsked + 1, Engine.Lines.Count(l => l.Contains("Cannot trigger extern function")));
         Send("LocalPlayer", "OnSignedTx", "{\"signedTx\":\"84a400\",\"number\":42}");
         Assert.True(Run(1, () => Info == "Error: invalid secret key"), Info);
 
@@ -105,8 +108,10 @@ public class NetworkTests : PlayTest
         Run(1);
         Send("LocalPlayer", "OnSignedTx", "{\"signedTx\":\"84a400\",\"number\":42}");
         Assert.True(Run(1, () => Info == "Achievement successfully minted"), Info);
-        Send("LocalPlayer", "OnSignedTx", "{\"signedTx\":\"84a400\",\"number\":42}");
-        Assert.True(Run(1, () => Info == "Error: achievement already minted"), Info);
+        Send("LocalPlayer", "OnSignedTx", "{\"signedTx\":\"84a401\",\"number\":42}");
+        Assert.True(Logged("Client tried to submit without succeeding"));
+        Run(1);
+        Assert.Equal("Achievement successfully minted", Info);
     }
 
     [Fact]

@@ -38,6 +38,7 @@ namespace Multiplayer.Lobby
             if (inProcedure)
             {
                 Debug.LogError("Achievement procedure already running");
+                return;
             }
             this.achievement = achievement;
             isAllowedToMint = true;
@@ -146,6 +147,7 @@ namespace Multiplayer.Lobby
                 if (!string.IsNullOrEmpty(response.txHash))
                 {
                     DisplayStatus("Achievement successfully minted");
+                    isAllowedToMint = false;
                     inProcedure = false;
                 }
                 else if (response.error != null && response.error != ""){

@@ -78,8 +78,8 @@ namespace Multiplayer.Lobby
             chatText.text = msg.sender + ": " + msg.text;
             chatText.color = msg.color;
 
-            // add message to global list
-            messages.Add(msg);
+            // add message to global list (the server, a host too, added it already)
+            if (!isServer) messages.Add(msg);
             messagesObjects.Add(chatObj);
 
             // display chat
@@ -91,6 +91,8 @@ namespace Multiplayer.Lobby
             catch (System.Exception e) { }
             canvasCoroutine = HelperFunction.Wait(10f, delegate
             {
+                canvasCoroutine = null;
+                if (chatOpen) return; // closing the chat hides it
                 canvas.SetActive(false);
                 inputField.text = "";
             });

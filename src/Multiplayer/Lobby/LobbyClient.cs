@@ -52,6 +52,7 @@ namespace Multiplayer.Lobby
         }
         private void removePlayerFromSpawnpointsArray(int conId)
         {
+            if (staticSpawnPoints == null) return;
             for (int i = 0; i < staticSpawnPoints.Length; i++)
             {
                 if (staticSpawnPoints[i] == conId)
@@ -208,6 +209,7 @@ namespace Multiplayer.Lobby
             if (string.IsNullOrEmpty(sceneToSwitch))
             {
                 Debug.LogError("Scene to switch is empty " + sceneToSwitch);
+                return;
             }
 
             bool allPlayersPaid = true;
@@ -312,8 +314,8 @@ namespace Multiplayer.Lobby
             }
         }
 
-        // change scene for the quick dev scene selection (bypasses the lobby)
-        [Command]
+        // change scene for the quick dev scene selection (bypasses the lobby), on the server only
+        [Server]
         public void ChangeSceneDev(string scene)
         {
             ShowLoadingScreen();

@@ -68,7 +68,7 @@ namespace Multiplayer.Lobby
         {
             leaderboard.Add(new LeaderboardEntry(scene, entries));
             Tournament.LobbyTournament.PayOutWinner(entries);
-            Debug.Log($"{leaderboard.First().minigameScene}, {leaderboard.First().playerPlacements.Length.ToString()} players paticipated");
+            Debug.Log($"{leaderboard.Last().minigameScene}, {leaderboard.Last().playerPlacements.Length.ToString()} players paticipated");
         }
     }
 }

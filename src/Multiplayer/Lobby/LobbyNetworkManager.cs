@@ -290,7 +290,7 @@ set state as true if the game has started and false when it ends so the master s
                 }
             }
 
-            if (NetworkServer.connections.Count >= maxplayers)
+            if (NetworkServer.connections.Count > maxplayers)
             {
                 conn.Disconnect();
                 Debug.LogWarning("User tried to connect into full lobby");
@@ -313,6 +313,7 @@ set state as true if the game has started and false when it ends so the master s
 
         public override async void OnServerDisconnect(NetworkConnection conn)
         {
+            string name = conn.identity?.gameObject?.GetComponent<LobbyClient>()?.playerName;
             base.OnServerDisconnect(conn);
             Debug.Log("Player left " + conn.connectionId);
             Debug.Log("PLAYER LEFT");
@@ -321,7 +322,6 @@ set state as true if the game has started and false when it ends so the master s
             // Call NetworkManagerEvents method from all components of NetworkManager game object
             HelperFunction.InvokeInterfaceMethod<NetworkManagerEvents>(obj => obj.OnServerRemovePlayer(conn));
 
-            string name = conn.identity?.gameObject?.GetComponent<LobbyClient>()?.playerName;
             name = string.IsNullOrEmpty(name) ? "Player" : name;
             LobbyChat.instance.ServerMessage(name + " left");
             try

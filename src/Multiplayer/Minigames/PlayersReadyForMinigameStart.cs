@@ -13,13 +13,15 @@ using System.Linq;
 
 namespace Multiplayer.Minigames
 {
-    public class PlayersReadyForMinigameStart : NetworkBehaviour
+    public class PlayersReadyForMinigameStart : NetworkBehaviour, LobbyNetworkManager.NetworkManagerEvents
     {
 
         /// <summary>
-        /// Server-side count of readyUp calls, compared only with == against the connection count.
+        /// Server-side count of readyUp calls, compared with == against the connection count on
+        /// each call and, until the start, when a connection leaves.
         /// </summary>
         int readyUpConnections = 0;
+        bool started = false;
 
         [SerializeField] private UnityEngine.Events.UnityEvent ClientStart;
         [SerializeField] private UnityEngine.Events.UnityEvent ServerStart;
@@ -72,6 +74,19 @@ namespace Multiplayer.Minigames
             readyUpConnections += 1;
             // With three connections, the third call starts the game.
             if (readyUpConnections == NetworkServer.connections.Count)
+            {
+                started = true;
+                ServerStart.Invoke();
+                readyUpClientCallback();
+                REFERENCE.UI.SceneLoadingOverlay.Hide();
+                ApplyScriptsToPlayers();
+            }
+        }
+
+        // A client that left before it reported ready is no longer waited for
+        public void OnServerRemovePlayer(NetworkConnection conn)
+        {
+            if (isServer && !started && readyUpConnections > 0 && readyUpConnections == NetworkServer.connections.Count)
             {
                 ServerStart.Invoke();
                 readyUpClientCallback();

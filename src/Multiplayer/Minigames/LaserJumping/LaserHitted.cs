@@ -60,6 +60,7 @@ namespace Multiplayer.Minigames.LaserJumping
                 return;
             }
 
+            var wasDead = hitted_sync;
             if (isLocalPlayer)
             {
                 hitUpdate(true);
@@ -69,7 +70,6 @@ namespace Multiplayer.Minigames.LaserJumping
             if (isServer && clientSideCalculation == false) // server 
             {
                 Debug.Log("Player got hit by server side calculation");
-                var wasDead = hitted_sync;
                 hitted_sync = true;
                 ServerHit();
                 if (wasDead == false)

@@ -88,7 +88,7 @@ namespace Multiplayer.Minigames.LaserJumping
                 }
             }
 
-            list.Sort((t1, t2) => t1.Item2 < t2.Item2 ? 1 : -1); // sorting based on time alive
+            list.Sort((t1, t2) => t2.Item2.CompareTo(t1.Item2)); // sorting based on time alive
             var i = 1;
             foreach (var item in list)
             {

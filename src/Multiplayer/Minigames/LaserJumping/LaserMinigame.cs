@@ -414,7 +414,7 @@ namespace Multiplayer.Minigames.LaserJumping
                             return;
                         }
 
-                        var c = FindObjectsOfType<NetworkIdentity>().Where(a => a.connectionToClient.connectionId == conid).First();
+                        var c = FindObjectsOfType<NetworkIdentity>().Where(a => a.connectionToClient?.connectionId == conid).FirstOrDefault();
 
                         try
                         {
@@ -561,7 +561,7 @@ namespace Multiplayer.Minigames.LaserJumping
 
             var listLaserHitted = FindObjectsOfType<LaserHitted>().ToList();
 
-            listLaserHitted.Sort((a,b) => a.timeSurvived > b.timeSurvived ? 1: -1);
+            listLaserHitted.Sort((a,b) => a.timeSurvived.CompareTo(b.timeSurvived));
 
             foreach(int c in listLaserHitted.Select(a => a.connectionToClient.connectionId))
             {

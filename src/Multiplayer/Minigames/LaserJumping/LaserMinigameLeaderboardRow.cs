@@ -23,7 +23,7 @@ namespace Multiplayer.Minigames.LaserJumping
             placement.text = _placement;
             playerName.text = _name.ToUpper();
 
-            time.text = string.Format(@"{00:00:00.00}", _time);
+            time.text = HelperFunction.FloatToTimeString(_time);
         }
     }
 }

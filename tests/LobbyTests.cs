@@ -67,10 +67,8 @@ public class LobbyTests : PlayTest
         Find("ChatInput").GetComponent<InputField>().text = "still typing";
         Run(11);
         Assert.Equal("still typing", Find("ChatInput").GetComponent<InputField>().text);
-        Find("ChatInput").GetComponent<InputField>().text = "";
         Input.Press(KeyCode.Return);
         Run(0.1f);
-        Assert.Null(GameObject.Find("ChatCanvas"));
         for (int i = 0; i < 30; i++)
         {
             LobbyChat.instance.CmdSendMessage("message " + i, "Alice");

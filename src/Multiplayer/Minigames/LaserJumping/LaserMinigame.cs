@@ -525,7 +525,7 @@ namespace Multiplayer.Minigames.LaserJumping
         [ClientRpc]
         private void endGame()
         {
-            _endGame();
+            if (!isServer) _endGame();
         }
 
         private void _endGame()

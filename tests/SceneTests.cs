@@ -1,7 +1,10 @@
+using System;
+using System.IO;
 using Mirror;
 using StandIn;
 using UnityEngine;
 using UnityEngine.UI;
+using WebServers;
 using Xunit;
 
 public class SceneTests : PlayTest
@@ -23,6 +26,36 @@ public class SceneTests : PlayTest
         Input.SetAxis("Vertical", 0);
         Assert.True(near, string.Join("\n", Engine.Lines));
         Assert.Equal("CYBELOR #17 - 2", Find("TorreRaUICanvas/BuyInfoText").GetComponent<Text>().text);
+    }
+
+    [Fact]
+    public void MarketplaceBoardsFillWithoutAFirstMintedListingAndForABudWithoutMetadata()
+    {
+        string folder = Directory.CreateTempSubdirectory().FullName;
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "settings.json"), Path.Combine(folder, "settings.json"));
+        File.WriteAllText(Path.Combine(folder, "listings.json"), "[{\"budId\":\"5\",\"amount\":1000000},{\"budId\":\"17\",\"amount\":2000000},{\"budId\":\"104\",\"amount\":5500000}]");
+        StandInServers listings = StandInServers.Start(Path.Combine(folder, "settings.json"), 0);
+        Environment.SetEnvironmentVariable("GAME_WEB_STANDIN", "http://127.0.0.1:" + listings.Port);
+        try
+        {
+            Send("REFERENCE", "LoadAllCharactersFromWallet", Wallet);
+            Click("MarketplaceButton");
+            Assert.True(Run(10, () => GameObject.Find("LocalPlayer") != null && Logged("Fetched listings")), string.Join("\n", Engine.Lines));
+            Run(0.5f);
+            Assert.Equal("5", Find("LowPrice/CybeLorHolder3/CybeLorCanvas/PriceText").GetComponent<Text>().text);
+            Assert.DoesNotContain(Engine.Lines, l => l.Contains("TorreRaShowCase"));
+
+            Input.SetAxis("Vertical", 1);
+            bool near = Run(3, () => GameObject.Find("BuyInfoText") != null);
+            Input.SetAxis("Vertical", 0);
+            Assert.True(near);
+            Run(0.1f);
+            Assert.Equal("CYBELOR #5 - 1", Find("TorreRaUICanvas/BuyInfoText").GetComponent<Text>().text);
+        }
+        finally
+        {
+            listings.Stop();
+        }
     }
 
     [Fact]

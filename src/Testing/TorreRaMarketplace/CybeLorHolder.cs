@@ -62,7 +62,7 @@ namespace Testing.TorreRaMarketplace
 
             string rawIpfsHash = TorreRaUI.torreRaMetadata.get(cybelorID).image;
 
-            this.ipfsHash = rawIpfsHash.Replace("ipfs://", "");
+            this.ipfsHash = rawIpfsHash?.Replace("ipfs://", "");
 
             this.textureFetched = false;
         }

@@ -121,7 +121,7 @@ namespace Testing.TorreRaMarketplace {
             int budId = currentCybeLorHolder.cybelorID;
             var metadata = torreRaMetadata.get(budId);
             string formattedPrice = CybeLorHolder.adaPriceFormat(currentCybeLorHolder.cybeLorPrice);
-            string joinedTraits = string.Join(", ", metadata.traits);
+            string joinedTraits = string.Join(", ", metadata.traits ?? new string[0]);
             torreraBuyInfoText.text = $"Cybelor #{budId} - {formattedPrice}".ToUpper();
             torreraMetadataInfoText.text = $"#{budId} - {metadata.type} ({joinedTraits})".ToUpper();
             if (Input.GetKeyDown(KeyCode.F)) {
@@ -181,29 +181,30 @@ namespace Testing.TorreRaMarketplace {
 
         #region TorreRa-MarketPlace
         private void OnTorreRaLowPriceChange(string oldValue, string newValue) {
-            TorreRaShowCase(torreRaLowPrice, cybeLorHoldersLowPriceObjects, newValue);
+            torreRaLowPrice = TorreRaShowCase(cybeLorHoldersLowPriceObjects, newValue);
         }
 
         private void OnTorreRaRandomPriceChange(string oldValue, string newValue) {
-            TorreRaShowCase(torreRaRandomPrice, cybeLorHoldersRandomPriceObjects, newValue);
+            torreRaRandomPrice = TorreRaShowCase(cybeLorHoldersRandomPriceObjects, newValue);
         }
 
         private void OnTorreRaHighPriceChange(string oldValue, string newValue) {
-            TorreRaShowCase(torreRaHighPrice, cybeLorHoldersHighPriceObjects, newValue);
+            torreRaHighPrice = TorreRaShowCase(cybeLorHoldersHighPriceObjects, newValue);
         }
         
         private void OnTorreRaFirstMintedChange(string oldValue, string newValue) {
-            TorreRaShowCase(torreRaFirstMinted, cybeLorHoldersFirstMintedObjects, newValue);
+            torreRaFirstMinted = TorreRaShowCase(cybeLorHoldersFirstMintedObjects, newValue);
         }
 
-        private void TorreRaShowCase(TorreRaListed.CybeLorListed[] arrayRef, GameObject[] gameObjectArrayRef, string newValue) {
-            arrayRef = JSON.parse<TorreRaShowcase>(newValue).torrera.ToArray();
+        private TorreRaListed.CybeLorListed[] TorreRaShowCase(GameObject[] gameObjectArrayRef, string newValue) {
+            var arrayRef = newValue == "" ? new TorreRaListed.CybeLorListed[0] : JSON.parse<TorreRaShowcase>(newValue).torrera.ToArray();
             int length = Mathf.Min(gameObjectArrayRef.Length, arrayRef.Length);
             for (int i = 0; i < length; i++) {
                 GameObject torreRa = gameObjectArrayRef[i];
                 var data = arrayRef[i];
                 torreRa.GetComponent<CybeLorHolder>().setData(data);
             }
+            return arrayRef;
         }
         #endregion
     }

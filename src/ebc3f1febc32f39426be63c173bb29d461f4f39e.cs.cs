@@ -49,6 +49,10 @@ public class ExternStaticFunctions : MonoBehaviour
 
     public static void WebGLMethod(System.Action inWebGL, System.Action nonWebGL)
     {
+#if UNITY_WEBGL && !UNITY_EDITOR
+        inWebGL();
+#else
         nonWebGL();
+#endif
     }
 }

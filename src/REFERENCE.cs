@@ -107,7 +107,7 @@ public class REFERENCE : MonoBehaviour
             _Avatar
         );
         
-        Network = new _network();
+        Network = new _network { NetworkManager = _NetworkManager };
 
         Characters = new _characters(_CachedModels);
 

@@ -31,6 +31,18 @@ public class NetworkTests : PlayTest
     }
 
     [Fact]
+    public void TheReferenceHandsOutTheNetworkManagerItWasGiven()
+    {
+        DuplicateObjectCheck.alreadyInstantiated = false;
+        var manager = new GameObject("NetworkManager").AddComponent<Mirror.NetworkManager>();
+        var reference = new GameObject("REFERENCE");
+        reference.SetActive(false);
+        Engine.Set(reference.AddComponent<REFERENCE>(), "_NetworkManager", manager);
+        reference.SetActive(true);
+        Assert.Same(manager, REFERENCE.Network.NetworkManager);
+    }
+
+    [Fact]
     public void AModelThatNoGatewayHasWalksTheWholeChain()
     {
         bool loaded = false;

@@ -20,7 +20,10 @@ public class ClientData : NetworkBehaviour
         if (isLocalPlayer)
         {
             //set deafult
-            ChangeModel(new CharacterData._CharacterDataLight(REFERENCE.Characters.MyCharacters[0]));
+            if (REFERENCE.Characters.MyCharacters.Length > 0)
+            {
+                ChangeModel(new CharacterData._CharacterDataLight(REFERENCE.Characters.MyCharacters[0]));
+            }
             HelperFunction.LockCurser(true);
         }
 
@@ -116,8 +119,11 @@ public class ClientData : NetworkBehaviour
                 obj.name = newCharacter.ZipHash; //name it
                 REFERENCE.Characters.CachedModels.AddModel(newCharacter.ZipHash, obj);
 
-                //show it
-                ReplaceModel(GameObject.Instantiate(obj));
+                //show it, unless another model was picked meanwhile
+                if (CharacterDataLight.ZipHash == newCharacter.ZipHash)
+                {
+                    ReplaceModel(GameObject.Instantiate(obj));
+                }
             }, true);
         }
     }

@@ -3,6 +3,7 @@ using System.IO;
 using Mirror;
 using StandIn;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using WebServers;
 using Xunit;
@@ -56,6 +57,16 @@ public class SceneTests : PlayTest
         {
             listings.Stop();
         }
+    }
+
+    [Fact]
+    public void MultiplayerTestWithoutCharactersStillLocksTheCursor()
+    {
+        Cursor.lockState = CursorLockMode.None;
+        SceneManager.LoadScene(SCENES.MULTIPLAYER_TEST);
+        Assert.True(Run(5, () => NetworkClient.localPlayer != null), string.Join("\n", Engine.Lines));
+        Run(0.2f);
+        Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
     }
 
     [Fact]

@@ -12,7 +12,7 @@ public class GroupPlayer : MonoBehaviour
         GameObject parentPlayers = GameObject.Find("PLAYERS");
         gameObject.transform.SetParent(parentPlayers.transform);
 
-        groupedPlayers = this.gameObject;
+        groupedPlayers = parentPlayers;
     }
 
     public static void RemovePlayersByNotContainingTag(String tag)

@@ -23,6 +23,10 @@ public class LobbyTests : PlayTest
         Assert.Equal(player.transform, player.CustomModel.transform.parent);
         Assert.Equal(5, LobbyNetworkManager.lobbyData.code.Length);
         Assert.Equal(LobbyNetworkManager.lobbyData.code, Clipboard.instance.ReadClipboard());
+
+        GroupPlayer.RemovePlayersByTag("LobbyPlayer");
+        Run(0.1f);
+        Assert.Null(GameObject.Find("LocalPlayer"));
     }
 
     [Fact]

@@ -190,11 +190,11 @@ public class Networking
 
         webRequest = method == "GET"
             ? UnityWebRequest.Get(URI)
-            : null;
+            : new UnityWebRequest(URI, method) { downloadHandler = new DownloadHandlerBuffer() };
 
         if (method == "POST")
         {
-            webRequest = UnityWebRequest.Post(URI, json);
+            webRequest.uploadHandler = new UploadHandlerRaw(new System.Text.UTF8Encoding().GetBytes(json));
             webRequest.SetRequestHeader("Content-Type", "application/json");
         }
 

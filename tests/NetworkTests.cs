@@ -55,6 +55,14 @@ public class NetworkTests : PlayTest
     }
 
     [Fact]
+    public void FetchAsyncSendsMethodsOtherThanGetAndPost()
+    {
+        var answer = Networking.FetchAsync("https://gameserver.example:9000/location", "DELETE");
+        Assert.True(Run(2, () => answer.IsCompleted));
+        Assert.Contains("No route DELETE /location", answer.Result.text);
+    }
+
+    [Fact]
     public void TheUnloaderFreesSharedAllocationsWithTheLastCopy()
     {
         var texture = new Texture2D(1, 1);

@@ -247,7 +247,6 @@ public class UnityWebRequestAwaiter : INotifyCompletion
     public UnityWebRequestAwaiter(UnityWebRequestAsyncOperation asyncOp)
     {
         this.asyncOp = asyncOp;
-        asyncOp.completed += OnRequestCompleted;
     }
 
     public bool IsCompleted { get { return asyncOp.isDone; } }
@@ -257,6 +256,7 @@ public class UnityWebRequestAwaiter : INotifyCompletion
     public void OnCompleted(Action continuation)
     {
         this.continuation = continuation;
+        asyncOp.completed += OnRequestCompleted;
     }
 
     private void OnRequestCompleted(AsyncOperation obj)

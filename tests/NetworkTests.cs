@@ -63,6 +63,15 @@ public class NetworkTests : PlayTest
     }
 
     [Fact]
+    public void ARequestAwaitedAfterItFinishedGoesOn()
+    {
+        UnityEngine.Networking.UnityWebRequestAsyncOperation sent = UnityEngine.Networking.UnityWebRequest.Get("https://gameserver.example:9000/location").SendWebRequest();
+        Assert.True(Run(2, () => sent.isDone));
+        async System.Threading.Tasks.Task Await() => await sent;
+        Assert.True(Await().IsCompletedSuccessfully);
+    }
+
+    [Fact]
     public void TheUnloaderFreesSharedAllocationsWithTheLastCopy()
     {
         var texture = new Texture2D(1, 1);

@@ -302,12 +302,27 @@ namespace UnityEngine
     {
         public bool isDone { get; internal set; }
 
-        public event Action<AsyncOperation> completed;
+        private Action<AsyncOperation> handlers;
+
+        /// <summary>A handler added once the operation is done is called at once.</summary>
+        public event Action<AsyncOperation> completed
+        {
+            add
+            {
+                if (isDone)
+                {
+                    value(this);
+                    return;
+                }
+                handlers += value;
+            }
+            remove => handlers -= value;
+        }
 
         internal void Complete()
         {
             isDone = true;
-            completed?.Invoke(this);
+            handlers?.Invoke(this);
         }
     }
 }

@@ -59,6 +59,10 @@ public class GameInformation : MonoBehaviour
     {
         Text.text = "";
         CanvasGameObject.SetActive(false);
+        if (currentCoroutine != null)
+        {
+            Networking.instance.StopCoroutine(currentCoroutine);
+        }
         currentCoroutine = null;
     }
 }

@@ -133,7 +133,7 @@ public class Networking
             // any other method sends no body.
             if (method == "POST")
             {
-                byte[] body = new System.Text.UTF8Encoding().GetBytes(json);
+                byte[] body = new System.Text.UTF8Encoding().GetBytes(json ?? "");
                 request.uploadHandler = new UploadHandlerRaw(body);
                 request.SetRequestHeader("Content-Type", "application/json");
             }

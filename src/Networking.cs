@@ -133,7 +133,7 @@ public class Networking
             // any other method sends no body.
             if (method == "POST")
             {
-                byte[] body = new System.Text.UTF8Encoding().GetBytes(json);
+                byte[] body = new System.Text.UTF8Encoding().GetBytes(json ?? "");
                 request.uploadHandler = new UploadHandlerRaw(body);
                 request.SetRequestHeader("Content-Type", "application/json");
             }
@@ -190,11 +190,11 @@ public class Networking
 
         webRequest = method == "GET"
             ? UnityWebRequest.Get(URI)
-            : null;
+            : new UnityWebRequest(URI, method) { downloadHandler = new DownloadHandlerBuffer() };
 
         if (method == "POST")
         {
-            webRequest = UnityWebRequest.Post(URI, json);
+            webRequest.uploadHandler = new UploadHandlerRaw(new System.Text.UTF8Encoding().GetBytes(json));
             webRequest.SetRequestHeader("Content-Type", "application/json");
         }
 

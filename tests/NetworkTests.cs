@@ -31,6 +31,18 @@ public class NetworkTests : PlayTest
     }
 
     [Fact]
+    public void TheReferenceHandsOutTheNetworkManagerItWasGiven()
+    {
+        DuplicateObjectCheck.alreadyInstantiated = false;
+        var manager = new GameObject("NetworkManager").AddComponent<Mirror.NetworkManager>();
+        var reference = new GameObject("REFERENCE");
+        reference.SetActive(false);
+        Engine.Set(reference.AddComponent<REFERENCE>(), "_NetworkManager", manager);
+        reference.SetActive(true);
+        Assert.Same(manager, REFERENCE.Network.NetworkManager);
+    }
+
+    [Fact]
     public void AModelThatNoGatewayHasWalksTheWholeChain()
     {
         bool loaded = false;
@@ -40,6 +52,23 @@ public class NetworkTests : PlayTest
         string[] retries = Engine.Lines.Where(l => l.StartsWith("error in gateway")).ToArray();
         Assert.Equal(6, retries.Length);
         Assert.Equal("error in gateway " + Networking.Ipfs2ReadGateway + " - trying new gateway -", retries.Last());
+    }
+
+    [Fact]
+    public void FetchAsyncSendsMethodsOtherThanGetAndPost()
+    {
+        var answer = Networking.FetchAsync("https://gameserver.example:9000/location", "DELETE");
+        Assert.True(Run(2, () => answer.IsCompleted));
+        Assert.Contains("No route DELETE /location", answer.Result.text);
+    }
+
+    [Fact]
+    public void ARequestAwaitedAfterItFinishedGoesOn()
+    {
+        UnityEngine.Networking.UnityWebRequestAsyncOperation sent = UnityEngine.Networking.UnityWebRequest.Get("https://gameserver.example:9000/location").SendWebRequest();
+        Assert.True(Run(2, () => sent.isDone));
+        async System.Threading.Tasks.Task Await() => await sent;
+        Assert.True(Await().IsCompletedSuccessfully);
     }
 
     [Fact]

@@ -33,6 +33,7 @@ public abstract class PlayTest : IDisposable
         LobbyNetworkManager.lobbyData = null;
         LobbyClient.playerNameStatic = null;
         LobbyClient.staticSelectedSpawnPoint = -1;
+        ChromeTabActiveChecker.tabIsActive = true;
         typeof(LobbyClient).GetField("staticSpawnPoints", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         CharacterData.currentSelectedCharacter = null;
         Application.platform = platform;

@@ -113,8 +113,8 @@ public class CharacterDisplay : MonoBehaviour
         int maxRowsPerSite = 5;
 
 
-        var temp = (int)Math.Floor(maxHeight / maxRowsPerSite);
-        var imgSize = temp > maxImgSize ? maxImgSize : temp < minImgSize ? minImgSize : temp;
+        var rowHeight = (int)Math.Floor(maxHeight / maxRowsPerSite);
+        var imgSize = rowHeight > maxImgSize ? maxImgSize : rowHeight < minImgSize ? minImgSize : rowHeight;
 
 
         var imgHeight = imgSize;

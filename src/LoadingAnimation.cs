@@ -8,14 +8,14 @@ public class LoadingAnimation : MonoBehaviour
 {
 	public void Loading(float timeStep, float angleStep)
 	{
-		RectTransform component = base.GetComponent<RectTransform>();
+		RectTransform rectTransform = base.GetComponent<RectTransform>();
 		// With timeStep 0.1 and angleStep 30, it turns 30 degrees per 0.1 seconds, then startTime
 		// resets.
 		if (Time.time - this.startTime >= timeStep)
 		{
-			Vector3 localEulerAngles = component.localEulerAngles;
+			Vector3 localEulerAngles = rectTransform.localEulerAngles;
 			localEulerAngles.z += angleStep;
-			component.localEulerAngles = localEulerAngles;
+			rectTransform.localEulerAngles = localEulerAngles;
 			this.startTime = Time.time;
 		}
 	}

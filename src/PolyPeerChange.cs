@@ -18,17 +18,17 @@ public class PolyPeerChange : MonoBehaviour
 		{
 			return;
 		}
-		GameObject gameObject = localPlayer.gameObject;
-		bool flag = Vector3.Distance(gameObject.transform.position, base.transform.position) < this.distance;
-		this.polyPeerChangeCanvas.SetActive(flag);
-		if (flag && Input.GetKeyDown(KeyCode.F))
+		GameObject localPlayerObject = localPlayer.gameObject;
+		bool inReach = Vector3.Distance(localPlayerObject.transform.position, base.transform.position) < this.distance;
+		this.polyPeerChangeCanvas.SetActive(inReach);
+		if (inReach && Input.GetKeyDown(KeyCode.F))
 		{
 			HelperFunction.LockCurser(false);
 			// The picker's callback sends the chosen character to the lobby client, hides the
 			// picker and relocks the cursor.
 			REFERENCE.UI.CharacterDisplay.Display(true, delegate(GameObject obj)
 			{
-				gameObject.GetComponent<Multiplayer.Lobby.LobbyClient>().ChangeModel(new CharacterData._CharacterDataLight(obj.GetComponent<ImageCharacterData>().characterData));
+				localPlayerObject.GetComponent<Multiplayer.Lobby.LobbyClient>().ChangeModel(new CharacterData._CharacterDataLight(obj.GetComponent<ImageCharacterData>().characterData));
 				REFERENCE.UI.CharacterDisplay.Display(false);
 				HelperFunction.LockCurser(true);
 			});

@@ -14,11 +14,11 @@ public class REFERENCE : MonoBehaviour
         public bool ApplyRootMotion;
         public RuntimeAnimatorController RuntimeAnimatorController;
         public Avatar Avatar;
-        public _animator(bool a, RuntimeAnimatorController b, Avatar c)
+        public _animator(bool applyRootMotion, RuntimeAnimatorController runtimeAnimatorController, Avatar avatar)
         {
-            ApplyRootMotion = a;
-            RuntimeAnimatorController = b;
-            Avatar = c;
+            ApplyRootMotion = applyRootMotion;
+            RuntimeAnimatorController = runtimeAnimatorController;
+            Avatar = avatar;
         }
     }
 
@@ -49,9 +49,9 @@ public class REFERENCE : MonoBehaviour
 
         public CharacterData[] MyCharacters { get; set; }
 
-        public _characters(CachedModels a)
+        public _characters(CachedModels cachedModels)
         {
-            this.CachedModels = a;
+            this.CachedModels = cachedModels;
 
             MyCharacters = new CharacterData[0];
         }
@@ -74,11 +74,11 @@ public class REFERENCE : MonoBehaviour
         
         public SceneLoadingOverlay SceneLoadingOverlay { get; private set; }
 
-        public _ui(CharacterDisplay a, GameInformation b, SceneLoadingOverlay c)
+        public _ui(CharacterDisplay characterDisplay, GameInformation gameInformation, SceneLoadingOverlay sceneLoadingOverlay)
         {
-            this.CharacterDisplay = a;
-            this.GameInformation = b;
-            this.SceneLoadingOverlay = c;
+            this.CharacterDisplay = characterDisplay;
+            this.GameInformation = gameInformation;
+            this.SceneLoadingOverlay = sceneLoadingOverlay;
         }
     }
 

@@ -25,11 +25,11 @@ public class Resize : MonoBehaviour
 
 	private Vector2 GetNewSize(Vector2 newSize)
 	{
-		float num = newSize.x * this.PercentageSize.x;
-		float num2 = newSize.y * this.PercentageSize.y;
+		float width = newSize.x * this.PercentageSize.x;
+		float height = newSize.y * this.PercentageSize.y;
 		// Each axis is floored at MinSize: canvas 800 wide with PercentageSize.x 0.5 and MinSize.x
 		// 500 gives 500, not 400.
-		return new Vector2((num > this.MinSize.x) ? num : this.MinSize.x, (num2 > this.MinSize.y) ? num2 : this.MinSize.y);
+		return new Vector2((width > this.MinSize.x) ? width : this.MinSize.x, (height > this.MinSize.y) ? height : this.MinSize.y);
 	}
 
 	public Vector2 MinSize;

@@ -403,11 +403,11 @@ namespace Multiplayer.Lobby
 
         #region Spawn Postions
         [Command]
-        void ChangeSpawnPoint(int a)
+        void ChangeSpawnPoint(int spawnPoint)
         {
-            if (a != -1)
+            if (spawnPoint != -1)
             {
-                selectedSpawnPoint = a;
+                selectedSpawnPoint = spawnPoint;
             }
         }
 

@@ -54,11 +54,11 @@ namespace Multiplayer.Lobby
             _networkManager.serverTickRate = servertickrate;
             _networkManager.maxConnections = maxconnections;
 
-            Mirror.SimpleWeb.SimpleWebTransport a = GetComponent<Mirror.SimpleWeb.SimpleWebTransport>();
-            a.clientUseWss = wss;
-            a.sslEnabled = ssl;
-            a.port = port;
-            a.sslCertJson = sslCertJson;
+            Mirror.SimpleWeb.SimpleWebTransport transport = GetComponent<Mirror.SimpleWeb.SimpleWebTransport>();
+            transport.clientUseWss = wss;
+            transport.sslEnabled = ssl;
+            transport.port = port;
+            transport.sslCertJson = sslCertJson;
 
             print("LobbyNetworkManager.cs: Awake()");
             print($"TickRate {servertickrate} - MaxConnections {maxconnections} - ClientWSS {wss} - SSL {ssl} - Port {port} - SSL Cert {sslCertJson}");

@@ -78,10 +78,10 @@ namespace Testing.TorreRaMarketplace
             textureFetched = true;
             // The first gateway is tried. On error, that error is logged and the same hash is
             // requested from a second gateway, whose failure is only logged.
-            Networking.FetchTexture("https://ipfs.blockfrost.dev/ipfs/" + this.ipfsHash, jo, (err) =>
+            Networking.FetchTexture("https://ipfs.blockfrost.dev/ipfs/" + this.ipfsHash, OnTextureFetched, (err) =>
             {
                 Debug.LogError(err);
-                Networking.FetchTexture("https://ipfs.infura.io/ipfs/" + this.ipfsHash, jo, (error) =>
+                Networking.FetchTexture("https://ipfs.infura.io/ipfs/" + this.ipfsHash, OnTextureFetched, (error) =>
                 {
                     Debug.LogError(error);
                 });
@@ -93,7 +93,7 @@ namespace Testing.TorreRaMarketplace
         /// Receives the downloaded texture and shows it at the faint starting alpha; Update then
         /// sets the real fade on the next frame.
         /// </summary>
-        void jo(Texture2D texture) {
+        void OnTextureFetched(Texture2D texture) {
             this.cybeLorImage.texture = texture;
             this.cybeLorImage.color = new Color(1f, 1f, 1f, imageAlphaStartValue);
         }
@@ -107,12 +107,12 @@ namespace Testing.TorreRaMarketplace
 
         void Update()
         {
-            NetworkIdentity loppiainen = NetworkClient.localPlayer;
-            if (loppiainen == null)
+            NetworkIdentity localPlayer = NetworkClient.localPlayer;
+            if (localPlayer == null)
             {
                 return;
             }
-            float distanceBetween = Vector3.Distance(loppiainen.gameObject.transform.position, this.transform.position);
+            float distanceBetween = Vector3.Distance(localPlayer.gameObject.transform.position, this.transform.position);
             // Distance is mapped from the 20-to-4 range onto alpha 0.2 to 1 and clamped to 0..1.
             // At 12 units the alpha is 0.6, at 2 units it clamps to 1, and beyond 27.5 units it
             // falls to 0.

@@ -79,8 +79,8 @@ namespace Testing.TorreRaMarketplace {
         [System.Serializable]
         public struct TorreRaShowcase {
             public TorreRaListed.CybeLorListed[] torrera;
-            public TorreRaShowcase(TorreRaListed.CybeLorListed[] a) {
-                torrera = a;
+            public TorreRaShowcase(TorreRaListed.CybeLorListed[] listings) {
+                torrera = listings;
             }
         }
 
@@ -147,9 +147,9 @@ namespace Testing.TorreRaMarketplace {
             LobbyChat.instance.ClientMessage(chatMessage);
         }
 
-        private void setGameObjectsActive(GameObject[] a, bool b) {
-            foreach (var x in a) {
-                x.SetActive(b);
+        private void setGameObjectsActive(GameObject[] objects, bool active) {
+            foreach (var x in objects) {
+                x.SetActive(active);
             }
         }
 

@@ -13,15 +13,15 @@ namespace Multiplayer.Minigames.CarRacing
 
         private void FixedUpdate()
         {
-            if(wheel.GetGroundHit(out var hit1))
+            if(wheel.GetGroundHit(out var hit))
             {
-                WheelFrictionCurve wkaoa = wheel.forwardFriction;
-                wkaoa.stiffness = hit1.collider.material.staticFriction;
-                wheel.forwardFriction = wkaoa;
+                WheelFrictionCurve forwardFriction = wheel.forwardFriction;
+                forwardFriction.stiffness = hit.collider.material.staticFriction;
+                wheel.forwardFriction = forwardFriction;
 
-                WheelFrictionCurve wkaoa1 = wheel.sidewaysFriction;
-                wkaoa1.stiffness = hit1.collider.material.staticFriction;
-                wheel.sidewaysFriction = wkaoa1;
+                WheelFrictionCurve sidewaysFriction = wheel.sidewaysFriction;
+                sidewaysFriction.stiffness = hit.collider.material.staticFriction;
+                wheel.sidewaysFriction = sidewaysFriction;
               
             }
         }

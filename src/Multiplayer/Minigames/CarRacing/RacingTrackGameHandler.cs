@@ -154,7 +154,7 @@ namespace Multiplayer.Minigames.CarRacing
                 return curMin;
             }
 
-            RacingTrackLap[] o = RacingTrackLap.FindObjectsOfType<RacingTrackLap>();
+            RacingTrackLap[] racingTrackLaps = RacingTrackLap.FindObjectsOfType<RacingTrackLap>();
             Dictionary<int, List<RacingTrackLap>> spawnpointMapping = new Dictionary<int, List<RacingTrackLap>>();
 
             //INit dic
@@ -165,7 +165,7 @@ namespace Multiplayer.Minigames.CarRacing
             }
 
             //FillDic
-            foreach (RacingTrackLap rtl in o)
+            foreach (RacingTrackLap rtl in racingTrackLaps)
             {
                 int spID = FindNearestSpawnPoint(rtl.transform);
                 spawnpointMapping[spID].Add(rtl);
@@ -174,12 +174,12 @@ namespace Multiplayer.Minigames.CarRacing
 
             foreach (KeyValuePair<int, List<RacingTrackLap>> kvp in spawnpointMapping)
             {
-                int spwnpoint = kvp.Key;
-                if (spawnpointMapping[spwnpoint].Count > 1)
+                int spawnpointId = kvp.Key;
+                if (spawnpointMapping[spawnpointId].Count > 1)
                 {
-                    GameObject nextSpawnpoint = HelperFunction.GetNextElementInArray<GameObject>(spawnpoints, spwnpoint);
+                    GameObject nextSpawnpoint = HelperFunction.GetNextElementInArray<GameObject>(spawnpoints, spawnpointId);
 
-                    spawnpointMapping[spwnpoint].Sort((RacingTrackLap a, RacingTrackLap b) =>
+                    spawnpointMapping[spawnpointId].Sort((RacingTrackLap a, RacingTrackLap b) =>
                     {
                         float aDist = Vector3.Distance(a.transform.position, nextSpawnpoint.transform.position);
                         float bDist = Vector3.Distance(b.transform.position, nextSpawnpoint.transform.position);
@@ -191,7 +191,7 @@ namespace Multiplayer.Minigames.CarRacing
 
             Dictionary<int, Dictionary<int, List<RacingTrackLap>>> mapping = new Dictionary<int, Dictionary<int, List<RacingTrackLap>>>();
 
-            foreach (RacingTrackLap rtl in o)
+            foreach (RacingTrackLap rtl in racingTrackLaps)
             {
                 if (!mapping.ContainsKey(rtl.lapsDone))
                 {

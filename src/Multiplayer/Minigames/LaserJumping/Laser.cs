@@ -48,19 +48,19 @@ namespace Multiplayer.Minigames.LaserJumping
             this.LaserMovingSpeed = LaserData.laser_movement_speed;
             this.LaserDistanceToTravelPath1 = this.LaserMovementDirectionVector.magnitude;
             this.LaserDistanceToTravelPath2 = this.LaserMovementDirectionPerpendicularVector.magnitude;
-            UnityEngine.Vector3 vector3_1 = UnityEngine.Vector3.zero;
+            UnityEngine.Vector3 beamDirection = UnityEngine.Vector3.zero;
             if (this.LaserBeamDirectionType == "PERPENDICULAR")
             {
-                vector3_1 = this.LaserMovementDirectionPerpendicularVector;
+                beamDirection = this.LaserMovementDirectionPerpendicularVector;
                 this.LaserDistanceToTravelPath2 = 0.0f;
             }
             if (this.LaserBeamDirectionType == "ANGLE")
             {
-                int num = this.RANDOM.Next(this.NegativeAngle, this.PositiveAngle);
-                vector3_1 = Quaternion.AngleAxis((float)num, Vector3.up) * (this.LaserStartVector - this.LaserEndVector + this.LaserMovementDirectionPerpendicularVector);
+                int angle = this.RANDOM.Next(this.NegativeAngle, this.PositiveAngle);
+                beamDirection = Quaternion.AngleAxis((float)angle, Vector3.up) * (this.LaserStartVector - this.LaserEndVector + this.LaserMovementDirectionPerpendicularVector);
             }
-            this.LaserBeamAngle = UnityEngine.Vector3.Angle(vector3_1, -this.LaserMovementDirectionVector);
-            this.RotationQuaternion = Quaternion.LookRotation(vector3_1);
+            this.LaserBeamAngle = UnityEngine.Vector3.Angle(beamDirection, -this.LaserMovementDirectionVector);
+            this.RotationQuaternion = Quaternion.LookRotation(beamDirection);
             this.gameObject.transform.position = this.LaserMovementDirectionExtensionHelperVector;
             Transform child = this.gameObject.transform.GetChild(0);
             ((Transform)child.transform).position = this.gameObject.transform.position;

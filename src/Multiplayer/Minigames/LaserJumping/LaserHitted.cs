@@ -100,18 +100,18 @@ namespace Multiplayer.Minigames.LaserJumping
         }
 
         [Command]
-        private void hitUpdate(Boolean a)
+        private void hitUpdate(Boolean hit)
         {
-            hitted_sync = a;
+            hitted_sync = hit;
         }
 
         private void playAnimationInChild(String animation, bool rootMotion = false)
         {
             try
             {
-                Animator r = gameObject.transform.GetComponentInChildren<Animator>();
-                r.Play(animation, -1);
-                r.applyRootMotion = rootMotion;
+                Animator childAnimator = gameObject.transform.GetComponentInChildren<Animator>();
+                childAnimator.Play(animation, -1);
+                childAnimator.applyRootMotion = rootMotion;
             }
             catch (Exception e)
             {
@@ -157,10 +157,10 @@ namespace Multiplayer.Minigames.LaserJumping
         }
 
         [Command]
-        private void changeClientSideCalculation(bool c)
+        private void changeClientSideCalculation(bool clientSide)
         {
-            clientSideCalculation = c;
-            Debug.LogWarning("Changed calculation side to " + c);
+            clientSideCalculation = clientSide;
+            Debug.LogWarning("Changed calculation side to " + clientSide);
         }
 
         public void OnTabActiveStateChange(bool state)

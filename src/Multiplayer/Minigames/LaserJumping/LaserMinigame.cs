@@ -193,7 +193,7 @@ namespace Multiplayer.Minigames.LaserJumping
             {
                 foreach (Laser._LaserData d in squence.lasers)
                 {
-                    coroutinesToEnd.Add(StartCoroutine(InstantiateLaser2(d)));
+                    coroutinesToEnd.Add(StartCoroutine(InstantiateLaser(d)));
                 }
             }
 
@@ -252,7 +252,7 @@ namespace Multiplayer.Minigames.LaserJumping
 
 
         [Server]
-        IEnumerator InstantiateLaser2(Laser._LaserData laserData)
+        IEnumerator InstantiateLaser(Laser._LaserData laserData)
         {
 
             yield return new WaitForSeconds(laserData.spawn.time);
@@ -267,11 +267,11 @@ namespace Multiplayer.Minigames.LaserJumping
             NetworkServer.Spawn(spawnedObj);
         }
         
-        private void ToggleObjects(GameObject[] objs, bool a)
+        private void ToggleObjects(GameObject[] objs, bool active)
         {
-            foreach (GameObject gameObject1 in objs)
+            foreach (GameObject obj in objs)
             {
-                gameObject1.SetActive(a);
+                obj.SetActive(active);
             }
         }
 
@@ -308,17 +308,17 @@ namespace Multiplayer.Minigames.LaserJumping
             return Vector3.zero;
         }
 
-        public static GameObject GetLaserRendererTypeByIndex(int a)
+        public static GameObject GetLaserRendererTypeByIndex(int index)
         {
             for (int i = 0; i < LaserRendererPrefabsStatic.Length; i++)
             {
-                if (i == a)
+                if (i == index)
                 {
-                    return LaserRendererPrefabsStatic[a];
+                    return LaserRendererPrefabsStatic[index];
                 }
             }
 
-            Debug.LogError("LaserType index out of bounds " + a + " max length " + LaserRendererPrefabsStatic.Length);
+            Debug.LogError("LaserType index out of bounds " + index + " max length " + LaserRendererPrefabsStatic.Length);
             return LaserRendererPrefabsStatic[0];
         }
 
@@ -394,13 +394,13 @@ namespace Multiplayer.Minigames.LaserJumping
                 return;
             }
 
-            var a = FindObjectsOfType<LaserHitted>().Where(a => !a.hitted_sync).ToArray();
+            var survivors = FindObjectsOfType<LaserHitted>().Where(a => !a.hitted_sync).ToArray();
 
-            var c = a.Length;
+            var c = survivors.Length;
 
             Debug.Log(c + " players succeeded difficulty 5");
 
-            foreach (LaserHitted laserHitted in a)
+            foreach (LaserHitted laserHitted in survivors)
             {
                 var conid = laserHitted.connectionToClient.connectionId;
 
@@ -414,11 +414,11 @@ namespace Multiplayer.Minigames.LaserJumping
                             return;
                         }
 
-                        var c = FindObjectsOfType<NetworkIdentity>().Where(a => a.connectionToClient?.connectionId == conid).FirstOrDefault();
+                        var player = FindObjectsOfType<NetworkIdentity>().Where(a => a.connectionToClient?.connectionId == conid).FirstOrDefault();
 
                         try
                         {
-                            c.gameObject.GetComponent<Achievement>().InitAchievementProcedure(achievement);
+                            player.gameObject.GetComponent<Achievement>().InitAchievementProcedure(achievement);
                         } catch (Exception e)
                         {
                             Debug.LogError(e);

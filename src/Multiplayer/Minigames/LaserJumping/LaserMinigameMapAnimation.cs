@@ -21,9 +21,9 @@ namespace Multiplayer.Minigames.LaserJumping
             DisableEdgeLasers();
         }
 
-        public void EnableArc(int a)
+        public void EnableArc(int index)
         {
-            Arcs[a].SetActive(true);
+            Arcs[index].SetActive(true);
         }
         public void EnableAllArcs()
         {
@@ -55,9 +55,9 @@ namespace Multiplayer.Minigames.LaserJumping
             }
         }
 
-        public void SwitchAnimationPolyPeerGameMaster(int a)
+        public void SwitchAnimationPolyPeerGameMaster(int animation)
         {
-            PolypeerGameMaster.GetComponent<Animator>().SetInteger("Anim", a);
+            PolypeerGameMaster.GetComponent<Animator>().SetInteger("Anim", animation);
         }
 
         public void EndAnimation()

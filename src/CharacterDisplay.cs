@@ -125,7 +125,7 @@ public class CharacterDisplay : MonoBehaviour
         var rowOffset = -imgSize;
         var margin = 20;
 
-        var startx = imgWidth / 2 - (int)Math.Floor((float)columnOffset * columns / 2f);
+        var startx = imgWidth / 2 - (int)Math.Floor(columnOffset * columns / 2f);
         var starty = -(int)(imgSize / 2d);
 
         Debug.Log("columns " + columns.ToString() + " startx " + startx.ToString());

@@ -96,17 +96,17 @@ public static class HelperFunction
     /// </summary>
     public static T[][] ArrayToMatrix<T>(T[] Array, int maxLength)
     {
-        int rowCount = (int)System.Math.Ceiling((decimal)Array.Length / (decimal)maxLength);
+        int rowCount = (int)System.Math.Ceiling((decimal)Array.Length / maxLength);
 
         T[][] outputMatrix = new T[rowCount][];
 
         for (int i = 0; i < Array.Length; i++)
         {
-            int row = (int)System.Math.Floor((double)i / (double)maxLength);
+            int row = (int)System.Math.Floor((double)i / maxLength);
             // colSize is only used when a row is first allocated, which happens at the row's first
             // element, so Array.Length - i is then the remaining count; for example, i = 6 of 7
             // gives 1.
-            int colSize = (int)(row != (rowCount - 1)
+            int colSize = (row != (rowCount - 1)
             ? maxLength
             : Array.Length - i);
 

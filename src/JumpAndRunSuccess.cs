@@ -75,10 +75,6 @@ public class JumpAndRunSuccess : NetworkBehaviour
     [Server]
     private void SucceedCheck()
     {
-        if (!NetworkServer.active)
-        {
-            Debug.LogWarning("[Server] function 'System.Void JumpAndRunSuccess::SucceedCheck()' called when server was not active"); return;
-        }
         // Check if end platform is reached
         if (endPlatform != null && !succeeded)
 		{
@@ -106,10 +102,6 @@ public class JumpAndRunSuccess : NetworkBehaviour
     [Server]
     private void CheckAlreadyMinted(int number)
     {
-        if (!NetworkServer.active)
-        {
-            Debug.LogWarning("[Server] function 'System.Void JumpAndRunSuccess::CheckAlreadyMinted(System.Int32)' called when server was not active"); return;
-        }
         Networking.Fetch(AlreadyMinted + "/" + number, res => {
             var json = JSON.parse<JSON.AlreadyMintedResponse>(res);
             

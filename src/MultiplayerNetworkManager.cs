@@ -11,9 +11,7 @@ public class MultiplayerNetworkManager : NetworkManager
         this._networkManager = GetComponent<NetworkManager>();
         REFERENCE.Network.NetworkManager = this._networkManager;
 
-        Mirror.SimpleWeb.SimpleWebTransport swt = GetComponent<Mirror.SimpleWeb.SimpleWebTransport>();
-        string url = Application.absoluteURL;
-        Debug.Log("ABSOLUTE URL: "+url);
+        Debug.Log("ABSOLUTE URL: " + Application.absoluteURL);
 
     }
     public override void Start()

@@ -75,10 +75,9 @@ public class Networking
             // The chain runs InfuraGateway, GatewayIpfsGateway, PinataGateway, BlockfrostGateway,
             // IpfsIoGateway, Ipfs2ReadGateway. After the last one, selectNewGateway returns "-"
             // and retries stop without OnLoaded ever being called.
-            string oldGateway = gateway;
             Debug.Log(contextualizedError);
             string newGateway = selectNewGateway(gateway);
-            Debug.Log("error in gateway " + oldGateway + " - trying new gateway " + newGateway);
+            Debug.Log("error in gateway " + gateway + " - trying new gateway " + newGateway);
             if (newGateway != "-")
             {
                 DownloadModel(IpfsHash, OnLoaded, isZip, newGateway);
@@ -126,8 +125,7 @@ public class Networking
     {
         using (UnityWebRequest request = new UnityWebRequest(URI, method))
         {
-            DownloadHandlerBuffer downloadHandlerBuffer = new DownloadHandlerBuffer();
-            request.downloadHandler = downloadHandlerBuffer;
+            request.downloadHandler = new DownloadHandlerBuffer();
 
             // Only the exact string "POST" attaches json as a UTF-8 body with a JSON content type;
             // any other method sends no body.
@@ -186,9 +184,7 @@ public class Networking
 
     public static async Task<DownloadHandler> FetchAsync(string URI, string method = "GET", string json = "{}")
     {
-        UnityWebRequest webRequest;
-
-        webRequest = method == "GET"
+        UnityWebRequest webRequest = method == "GET"
             ? UnityWebRequest.Get(URI)
             : new UnityWebRequest(URI, method) { downloadHandler = new DownloadHandlerBuffer() };
 

@@ -41,7 +41,7 @@ public class SyncVarPlayerAnimationState : PlayerAnimation
 
         if (playerMovementScript != null)
         {
-            playerMovementScriptType = ((PlayerMovementNoCamera)playerMovementScript).GetType();
+            playerMovementScriptType = playerMovementScript.GetType();
         }
 
         if (playerMovementScript == null)
@@ -50,7 +50,7 @@ public class SyncVarPlayerAnimationState : PlayerAnimation
 
             if (playerMovementScript != null)
             {
-                playerMovementScriptType = ((PlayerMovementThirdPerson)playerMovementScript).GetType();
+                playerMovementScriptType = playerMovementScript.GetType();
             }
         }
 
@@ -84,13 +84,9 @@ public class SyncVarPlayerAnimationState : PlayerAnimation
 
     private void UpdateAnimation()
     {
-        float animatorInputMagnitude = (float)playerMovementScriptType.GetField("AnimatorInputMagnitude").GetValue(playerMovementScript);
-        Vector3 animatorVelocity = (Vector3)playerMovementScriptType.GetField("AnimatorVelocity").GetValue(playerMovementScript);
-        bool animatorIsJumping = (bool)playerMovementScriptType.GetField("AnimatorIsJumping").GetValue(playerMovementScript);
-
-        inputMagnitude = animatorInputMagnitude;
-        velocity = animatorVelocity;
-        isJumping = animatorIsJumping;
+        inputMagnitude = (float)playerMovementScriptType.GetField("AnimatorInputMagnitude").GetValue(playerMovementScript);
+        velocity = (Vector3)playerMovementScriptType.GetField("AnimatorVelocity").GetValue(playerMovementScript);
+        isJumping = (bool)playerMovementScriptType.GetField("AnimatorIsJumping").GetValue(playerMovementScript);
     }
 
     public override void OnInputMagnitudeChange(float inputMagnitude)

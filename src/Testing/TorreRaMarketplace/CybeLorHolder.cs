@@ -57,7 +57,7 @@ namespace Testing.TorreRaMarketplace
             cybelorID = int.Parse(cybeLor.budId);
             cybeLorPriceLovelace = cybeLor.amount;
 
-            cybeLorPrice = (int) (cybeLor.amount / (long) 1000000);
+            cybeLorPrice = (int) (cybeLor.amount / 1000000);
             cybeLorPriceText.text = adaPriceFormat(cybeLorPrice);
 
             string rawIpfsHash = TorreRaUI.torreRaMetadata.get(cybelorID).image;

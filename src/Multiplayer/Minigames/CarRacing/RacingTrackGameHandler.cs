@@ -107,7 +107,7 @@ namespace Multiplayer.Minigames.CarRacing
             foreach (RacingTrackLap rtl in successLaps)
             {
                 int conid = rtl.connectionToClient.connectionId;
-                LobbyOnReturnCodeExecution.OnReturnCodeExecution += () => { HelperFunction.Wait(3f, new System.Action(() => { if (!NetworkServer.active) { Debug.Log("Inactive network server"); return; }       NetworkIdentity player = FindObjectsOfType<NetworkIdentity>().Where(a => a.connectionToClient != null && a.connectionToClient.connectionId == conid).FirstOrDefault(); try { { (player.gameObject.GetComponent<Achievement>()).InitAchievementProcedure(achievement); } } catch (System.Exception e) { Debug.LogError(e); } })); };
+                LobbyOnReturnCodeExecution.OnReturnCodeExecution += () => { HelperFunction.Wait(3f, () => { if (!NetworkServer.active) { Debug.Log("Inactive network server"); return; }       NetworkIdentity player = FindObjectsOfType<NetworkIdentity>().Where(a => a.connectionToClient != null && a.connectionToClient.connectionId == conid).FirstOrDefault(); try { player.gameObject.GetComponent<Achievement>().InitAchievementProcedure(achievement); } catch (System.Exception e) { Debug.LogError(e); } }); };
             }
         }
         void OnPlayerOrderChange(string oldV, string newV)
@@ -228,8 +228,7 @@ namespace Multiplayer.Minigames.CarRacing
                 }
             }
 
-            string orderString = string.Join(",", list);
-            playerOrderString = orderString;
+            playerOrderString = string.Join(",", list);
             this.playerOrder = new List<string>(this.playerOrderString.Split(','));
 
         }

@@ -55,8 +55,6 @@ namespace Multiplayer.Minigames.LaserJumping
         {
             timeUp = true;
 
-            string temp = text.text;
-
             // Reset before the first yield so that Update returns early on the next frame and does
             // not start Blink again.
             currentTime = -1f;

@@ -37,8 +37,8 @@ namespace Multiplayer.Minigames.LaserJumping
         {
             LaserType = LaserMinigame.GetLaserRendererTypeByIndex(LaserData.laser_beam_type);
 
-            LaserBeamDirectionType = ((IEnumerable<string>)this.ValidLaserBeamDirectionTypes).Contains<string>(LaserData.laser_beam_direction_type) ? LaserData.laser_beam_direction_type : this.ValidLaserBeamDirectionTypes[0];
-            Tuple<UnityEngine.Vector3, UnityEngine.Vector3, UnityEngine.Vector3> laserMovingDirections = LaserMinigame.GetTupleOfPossibleLaserMovingDirections(LaserData.spawn.from, LaserData.spawn.to);
+            LaserBeamDirectionType = this.ValidLaserBeamDirectionTypes.Contains(LaserData.laser_beam_direction_type) ? LaserData.laser_beam_direction_type : this.ValidLaserBeamDirectionTypes[0];
+            Tuple<Vector3, Vector3, Vector3> laserMovingDirections = LaserMinigame.GetTupleOfPossibleLaserMovingDirections(LaserData.spawn.from, LaserData.spawn.to);
             this.LaserStartVector = laserMovingDirections.Item1;
             this.LaserEndVector = laserMovingDirections.Item2;
             this.LaserMovementDirectionPerpendicularVector = laserMovingDirections.Item3 - this.LaserStartVector;
@@ -48,7 +48,7 @@ namespace Multiplayer.Minigames.LaserJumping
             this.LaserMovingSpeed = LaserData.laser_movement_speed;
             this.LaserDistanceToTravelPath1 = this.LaserMovementDirectionVector.magnitude;
             this.LaserDistanceToTravelPath2 = this.LaserMovementDirectionPerpendicularVector.magnitude;
-            UnityEngine.Vector3 beamDirection = UnityEngine.Vector3.zero;
+            Vector3 beamDirection = Vector3.zero;
             if (this.LaserBeamDirectionType == "PERPENDICULAR")
             {
                 beamDirection = this.LaserMovementDirectionPerpendicularVector;
@@ -57,13 +57,13 @@ namespace Multiplayer.Minigames.LaserJumping
             if (this.LaserBeamDirectionType == "ANGLE")
             {
                 int angle = this.RANDOM.Next(this.NegativeAngle, this.PositiveAngle);
-                beamDirection = Quaternion.AngleAxis((float)angle, Vector3.up) * (this.LaserStartVector - this.LaserEndVector + this.LaserMovementDirectionPerpendicularVector);
+                beamDirection = Quaternion.AngleAxis(angle, Vector3.up) * (this.LaserStartVector - this.LaserEndVector + this.LaserMovementDirectionPerpendicularVector);
             }
-            this.LaserBeamAngle = UnityEngine.Vector3.Angle(beamDirection, -this.LaserMovementDirectionVector);
+            this.LaserBeamAngle = Vector3.Angle(beamDirection, -this.LaserMovementDirectionVector);
             this.RotationQuaternion = Quaternion.LookRotation(beamDirection);
             this.gameObject.transform.position = this.LaserMovementDirectionExtensionHelperVector;
             Transform child = this.gameObject.transform.GetChild(0);
-            ((Transform)child.transform).position = this.gameObject.transform.position;
+            child.transform.position = this.gameObject.transform.position;
             this.LaserInitialized = true;
         }
 

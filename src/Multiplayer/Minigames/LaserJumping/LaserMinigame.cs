@@ -226,8 +226,7 @@ namespace Multiplayer.Minigames.LaserJumping
             }
             else
             {
-                string ani = "LaserMinigameMapAnimationStart";
-                startAnimatiorComponent.Play(ani, 0);
+                startAnimatiorComponent.Play("LaserMinigameMapAnimationStart", 0);
 
                 IntroMusic.Play();
             }
@@ -396,9 +395,7 @@ namespace Multiplayer.Minigames.LaserJumping
 
             var survivors = FindObjectsOfType<LaserHitted>().Where(a => !a.hitted_sync).ToArray();
 
-            var c = survivors.Length;
-
-            Debug.Log(c + " players succeeded difficulty 5");
+            Debug.Log(survivors.Length + " players succeeded difficulty 5");
 
             foreach (LaserHitted laserHitted in survivors)
             {

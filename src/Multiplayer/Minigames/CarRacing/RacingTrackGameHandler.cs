@@ -238,7 +238,7 @@ namespace Multiplayer.Minigames.CarRacing
         {
             var list = new List<LobbyLeaderboard.PlayerPlacement>();
 
-            List<RacingTrackLap> laps = RacingTrackLap.FindObjectsOfType<RacingTrackLap>().Where(x => x.lapsDone >= 3).OrderBy(x => x.totalTime).ToList();
+            List<RacingTrackLap> laps = RacingTrackLap.FindObjectsOfType<RacingTrackLap>().Where(x => x.lapsDone >= lapsRequired).OrderBy(x => x.totalTime).ToList();
 
             int rank = 1;
             foreach (RacingTrackLap lap in laps)

@@ -60,9 +60,7 @@ namespace Testing.TorreRaMarketplace
             cybeLorPrice = (int) (cybeLor.amount / 1000000);
             cybeLorPriceText.text = adaPriceFormat(cybeLorPrice);
 
-            string rawIpfsHash = TorreRaUI.torreRaMetadata.get(cybelorID).image;
-
-            this.ipfsHash = rawIpfsHash?.Replace("ipfs://", "");
+            this.ipfsHash = TorreRaUI.torreRaMetadata.get(cybelorID).image?.Replace("ipfs://", "");
 
             this.textureFetched = false;
         }

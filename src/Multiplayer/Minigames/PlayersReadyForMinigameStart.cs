@@ -75,11 +75,7 @@ namespace Multiplayer.Minigames
             // With three connections, the third call starts the game.
             if (readyUpConnections == NetworkServer.connections.Count)
             {
-                started = true;
-                ServerStart.Invoke();
-                readyUpClientCallback();
-                REFERENCE.UI.SceneLoadingOverlay.Hide();
-                ApplyScriptsToPlayers();
+                StartMinigame();
             }
         }
 
@@ -88,11 +84,17 @@ namespace Multiplayer.Minigames
         {
             if (isServer && !started && readyUpConnections > 0 && readyUpConnections == NetworkServer.connections.Count)
             {
-                ServerStart.Invoke();
-                readyUpClientCallback();
-                REFERENCE.UI.SceneLoadingOverlay.Hide();
-                ApplyScriptsToPlayers();
+                StartMinigame();
             }
+        }
+
+        private void StartMinigame()
+        {
+            started = true;
+            ServerStart.Invoke();
+            readyUpClientCallback();
+            REFERENCE.UI.SceneLoadingOverlay.Hide();
+            ApplyScriptsToPlayers();
         }
 
         // Runs for all the currently active connections, not for new connections in midgame
